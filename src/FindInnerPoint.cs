@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using Rhino.Geometry;
+using Rhino.Geometry.Intersect;
+
+namespace SpacePlanner
+{
+    /// <summary>
+    /// Finds a label point inside closed outlines. It casts lines through the bounding-box centre
+    /// at rising angles until one crosses the outline cleanly.
+    /// </summary>
+    public class FindInnerPoint
+    {
+        public struct InterSEvent
+        {
+            public InterSEvent(double param, bool isPt)
+            {
+                Parameter = param;
+                IsPoint = isPt;
+            }
+            public double Parameter;
+            public bool IsPoint;
+        }
+
+        /// <summary>
+        /// Returns Point3d.Unset if crv is open, or if none of the ten angles from 5° to 50° gives
+        /// two point crossings.
+        /// </summary>
+        public static Point3d FromClosedCurve(Curve crv, Plane basePlane, DocProperty docProperty)
+        {
+            if (!crv.IsClosed)
+                return Point3d.Unset;
+
+            BoundingBox crvBbox = crv.GetBoundingBox(false);
+            Point3d sExpt = new Point3d(crvBbox.Center.X, crvBbox.Center.Y, basePlane.OriginZ);
+            double angle = 0;
+            Point3d ept = Point3d.Unset;
+            Point3d finalPt = Point3d.Unset;
+            for (int i = 0; i < 10; i++)
+            {
+                angle += Math.PI / 36; //5도씩 증가.
+                // (sin, cos) is a unit step turned from +Y toward +X, so line parameters equal
+                // distances from sExpt.
+                ept = new Point3d(sExpt.X + Math.Sin(angle), sExpt.Y + Math.Cos(angle), sExpt.Z);
+                Line exLine = new Line(sExpt, ept);
+                CurveIntersections intsCount = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance);
+                int intsCase = intsCount.Count;
+
+                // An odd count means a tangent touch or an overlap, so this angle is skipped.
+                if (intsCase % 2 == 0)
+                {
+                    if (intsCount[0].IsPoint && intsCount[1].IsPoint)
+                    {
+                        // Takes the midpoint of the first two crossings along exLine. Crossings at
+                        // 2 and 6 give parameter 4.
+                        finalPt = exLine.PointAt(((intsCount[1].ParameterB - intsCount[0].ParameterB) / 2 + intsCount[0].ParameterB));
+                        break;
+                    }
+                }
+            }
+            return finalPt;
+        }
+
+        /// <summary>
+        /// All curves must be closed, and the centre of the first curve's box is the seed. 90 steps
+        /// of 2° cover half a turn, and the unbounded line covers the opposite directions.
+        /// </summary>
+        public static Point3d FromRegionCurves(Curve[] curves, Plane basePlane, DocProperty docProperty)
+        {
+            foreach (Curve curve in curves) 
+            {
+                if (!curve.IsClosed)
+                    return Point3d.Unset;
+            }
+
+            BoundingBox crvBbox = curves[0].GetBoundingBox(false);
+            Point3d sExpt = new Point3d(crvBbox.Center.X, crvBbox.Center.Y, basePlane.OriginZ);
+            double angle = 0;
+            Point3d ept = Point3d.Unset;
+            Point3d finalPt = Point3d.Unset;
+            bool ptFound = false;
+            for (int i = 0; ptFound == false && i < 90; i++)
+            {
+                int lineIntersectionCount = 0;
+                angle += Math.PI / 90; //2도씩 증가.
+                ept = new Point3d(sExpt.X + Math.Sin(angle), sExpt.Y + Math.Cos(angle), sExpt.Z);
+                Line exLine = new Line(sExpt, ept);
+                SortedList<double, InterSEvent> intersectedEvent = new SortedList<double, InterSEvent>();
+
+                foreach (Curve crv in curves)
+                {
+                    CurveIntersections intsCount = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance);
+                    lineIntersectionCount += intsCount.Count;
+                    
+                    // An odd count on any curve keeps the total odd, so the remaining curves are
+                    // skipped and this angle fails.
+                    if (intsCount.Count % 2 != 0)
+                        break;
+
+                    foreach (IntersectionEvent interEvent in intsCount)
+                    {
+                        double parameter = interEvent.ParameterB;
+                        // Nudges an equal parameter so SortedList keeps both crossings. The stored
+                        // value keeps the exact parameter.
+                        while (intersectedEvent.ContainsKey(parameter))
+                        {
+                            parameter += 0.00000001;
+                        }
+                        intersectedEvent.Add(parameter, new InterSEvent(interEvent.ParameterB, interEvent.IsPoint));
+                    }
+                }
+
+                if (lineIntersectionCount % 2 == 0)
+                {
+                    // Sorted crossings pair up as j and j+1, and each pair bounds a stretch inside
+                    // the region. The first pair of point crossings wins.
+                    for (int j = 0; j < intersectedEvent.Count; j += 2)
+                    {
+                        if (intersectedEvent.Values[j].IsPoint && intersectedEvent.Values[j + 1].IsPoint)
+                        {
+                            finalPt = exLine.PointAt(((intersectedEvent.Values[j + 1].Parameter - intersectedEvent.Values[j].Parameter) / 2 + intersectedEvent.Values[j].Parameter));
+                            ptFound = true;
+                            break;
+                        }
+                    }
+                }
+            }
+            return finalPt;
+        }
+    }
+}
