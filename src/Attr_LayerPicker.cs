@@ -13,6 +13,7 @@ using System;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
+using Point = System.Drawing.Point;
 
 namespace SpacePlanner
 {
@@ -350,11 +351,11 @@ namespace SpacePlanner
 
                     _uiScrollGripBounds = Renders.RenderScrollBar(
                         canvas,
-                        _visible: scrollBarVisible,
-                        scrollWidth: SCROLLBARWIDTH,
-                        scrollBounds: _uiBoardBounds,
-                        contentBounds: _uiBoardExtendBounds,
-                        ratio: ScrollRatio
+                        visible: scrollBarVisible,
+                        barWidth: SCROLLBARWIDTH,
+                        boardBounds: _uiBoardBounds,
+                        extendedBoardBounds: _uiBoardExtendBounds,
+                        scrollRatio: ScrollRatio
                     );
 
                      graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;

@@ -45,16 +45,16 @@ namespace SpacePlanner
         public override void AddedToDocument(GH_Document document)
         {
             _doc = RhinoDoc.ActiveDoc;
+
+            // The tree must exist before the saved state can be pushed onto it.
+            Recompute();
+            PushLayerState(_layerDataTree, _layerDataList);
             // Unsaved drawings have no name, so "UnNamed" is used. As a result, all unnamed
             // drawings match one another.
             if (_doc.Name == null)
                 _documentName = "UnNamed";
             else
                 _documentName = _doc.Name;
-
-            // The tree must exist before the saved state can be pushed onto it.
-            Recompute();
-            PushLayerState(_layerDataTree, _layerDataList);
             RhinoDoc.ActiveDocumentChanged += OnRhinoDoc_ActiveDocumentChanged;
             base.AddedToDocument(document);
         }

@@ -154,7 +154,7 @@ namespace SpacePlanner
             RhinoApp.WriteLine("@OnParams_ParameterSourcesChanged:{0}", e.ParameterIndex);
 
             // Plane and label heigth
-            if (e.ParameterIndex > 1)
+            if (e.ParameterIndex > 2)
             {
                 _core.SolutionFlag = SolutionAccessFlag.LabelChanged;
             }

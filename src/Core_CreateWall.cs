@@ -77,7 +77,7 @@ namespace SpacePlanner
             Curve crv = ((CurveObject)crvObj).CurveGeometry;
 
             CrvHealthResult crvHelathCheck = CurveAnalyzer.Curve(crv, tol);
-            if (crvHelathCheck != CrvHealthResult.Success)
+            if (crvHelathCheck != CrvHealthResult.Healthy)
             {
                 RhinoApp.WriteLine("@-Input Curve is not healthy, detecting {0}", crvHelathCheck.ToString());
                 return null;

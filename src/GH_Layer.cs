@@ -11,6 +11,7 @@ using Rhino.Geometry;
 using Grasshopper.Kernel.Data;
 using System.Reflection.Emit;
 using GH_IO.Types;
+using Font = System.Drawing.Font;
 
 namespace SpacePlanner
 {

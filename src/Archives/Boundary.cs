@@ -8,8 +8,6 @@ using Rhino.Geometry.Intersect;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 
-using SpacePlanner.Utility;
-using SpacePlanner.UIControl;
 
 namespace SpacePlanner.Archives
 {
