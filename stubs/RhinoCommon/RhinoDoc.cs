@@ -105,6 +105,13 @@ namespace Rhino
             return doc;
         }
 
+        /// <summary>Saves the drawing under a new file name, which becomes its name.</summary>
+        public bool SaveAs(string file3dmPath)
+        {
+            Name = System.IO.Path.GetFileName(file3dmPath);
+            return true;
+        }
+
         /// <summary>Host side: closes the drawing; its layers and objects are collected.</summary>
         public void Close()
         {

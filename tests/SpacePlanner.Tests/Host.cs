@@ -49,11 +49,12 @@ namespace SpacePlanner.Tests
             return Doc.Objects.AddCurve(curve, new ObjectAttributes { LayerIndex = layer.Index });
         }
 
-        /// <summary>Places the object on the canvas at this point and solves it.</summary>
+        /// <summary>Places the object on the canvas at this point, solves it and paints the canvas.</summary>
         public T Place<T>(T obj, float x = 0, float y = 0) where T : IGH_DocumentObject
         {
             obj.Attributes.Pivot = new PointF(x, y);
             GhDoc.AddObject(obj, true);
+            Canvas.Refresh();
             return obj;
         }
 
