@@ -134,10 +134,19 @@ namespace Grasshopper.Kernel
     {
         public GH_ComponentServer(Assembly assembly)
         {
-            var types = assembly.GetTypes().Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
-            var info = types.FirstOrDefault(t => typeof(GH_AssemblyInfo).IsAssignableFrom(t));
+            Type[] all;
+            try { all = assembly.GetTypes(); }
+            // Types that cannot load on this machine (WPF under Mono) are left out.
+            catch (ReflectionTypeLoadException e) { all = e.Types.Where(t => t != null).ToArray(); }
+            var types = all.Where(t => !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null).ToList();
+            var info = types.FirstOrDefault(t => Is<GH_AssemblyInfo>(t));
             Library = info == null ? null : (GH_AssemblyInfo)Activator.CreateInstance(info);
-            ObjectTypes = types.Where(t => typeof(IGH_DocumentObject).IsAssignableFrom(t)).ToList();
+            ObjectTypes = types.Where(t => Is<IGH_DocumentObject>(t)).ToList();
+        }
+        private static bool Is<T>(Type type)
+        {
+            try { return typeof(T).IsAssignableFrom(type); }
+            catch (TypeLoadException) { return false; }
         }
         public GH_AssemblyInfo Library { get; }
         /// <summary>The component and parameter types the library offers.</summary>
