@@ -52,6 +52,7 @@ namespace SpacePlanner.Tests
         /// <summary>Places the object on the canvas at this point, solves it and paints the canvas.</summary>
         public T Place<T>(T obj, float x = 0, float y = 0) where T : IGH_DocumentObject
         {
+            if (obj.Attributes == null) obj.CreateAttributes();
             obj.Attributes.Pivot = new PointF(x, y);
             GhDoc.AddObject(obj, true);
             Canvas.Refresh();

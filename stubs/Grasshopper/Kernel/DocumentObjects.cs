@@ -221,7 +221,6 @@ namespace Grasshopper.Kernel
         public int SourceCount => _sources.Count;
         public IGH_Structure VolatileData => m_data;
         public Type Type => typeof(T);
-        public string TypeName => typeof(T).Name;
 
         public override void CreateAttributes() { Attributes = new GH_FloatingParamAttributes(this); }
 
@@ -335,12 +334,13 @@ namespace Grasshopper.Kernel
         /// <summary>The "Set one" and "Set multiple" items run the prompts and keep what they give.</summary>
         public override void AppendAdditionalMenuItems(ToolStripDropDown menu)
         {
-            Menu_AppendItem(menu, $"Set one {TypeName}", (s, e) =>
+            string typeName = ((T)Activator.CreateInstance(typeof(T))).TypeName;
+            Menu_AppendItem(menu, $"Set one {typeName}", (s, e) =>
             {
                 T value = null;
                 if (Prompt_Singular(ref value) == GH_GetterResult.success) { SetPersistentData(value); ExpireSolution(true); }
             });
-            Menu_AppendItem(menu, $"Set Multiple {TypeName}", (s, e) =>
+            Menu_AppendItem(menu, $"Set Multiple {typeName}s", (s, e) =>
             {
                 var values = new List<T>();
                 if (Prompt_Plural(ref values) == GH_GetterResult.success) { SetPersistentData(values.ToArray()); ExpireSolution(true); }
