@@ -24,8 +24,38 @@ namespace Rhino.Geometry
         public double PatternScale { get; set; }
         public static Hatch[] Create(IEnumerable<Curve> curves, int hatchPatternIndex, double rotationRadians, double scale) =>
             Create(curves, hatchPatternIndex, rotationRadians, scale, 0.001);
-        public static Hatch[] Create(IEnumerable<Curve> curves, int hatchPatternIndex, double rotationRadians, double scale, double tolerance) =>
-            throw new NotImplementedException();
+        /// <summary>Closed planar loops by nesting depth: a loop inside an even number of others is
+        /// an outer loop and gets a hatch, the others are holes of the loop right around them.
+        /// Empty when a curve is open or the loops are not in one plane.</summary>
+        public static Hatch[] Create(IEnumerable<Curve> curves, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
+        {
+            var loops = curves?.ToList() ?? new List<Curve>();
+            if (loops.Count == 0 || loops.Any(c => c == null || !c.IsClosed) || !loops[0].TryGetPlane(out Plane plane, tolerance)
+                || loops.Any(c => !c.IsInPlane(plane, tolerance))) return new Hatch[0];
+            var flat = loops.Select(c => c.Points.Select(p => CurveKernel.ToPlane(plane, p)).ToList()).ToList();
+            var area = flat.Select(l => Math.Abs(CurveKernel.Area(l))).ToList();
+            // Each loop's container: the smallest larger loop around a point of it that is off that loop.
+            var parent = new int[loops.Count];
+            for (int i = 0; i < loops.Count; i++)
+            {
+                parent[i] = -1;
+                var probes = flat[i].Concat(flat[i].Zip(flat[i].Skip(1), (a, b) => (a + b) / 2));
+                for (int j = 0; j < loops.Count; j++)
+                {
+                    if (j == i || area[j] <= area[i] || (parent[i] >= 0 && area[j] >= area[parent[i]])) continue;
+                    var probe = probes.Where(p => CurveKernel.Distance(flat[j], p) > tolerance).Select(p => (Point3d?)p).FirstOrDefault();
+                    if (probe != null && CurveKernel.Inside(flat[j], probe.Value)) parent[i] = j;
+                }
+            }
+            int Depth(int i) => parent[i] < 0 ? 0 : 1 + Depth(parent[i]);
+            var hatches = new Dictionary<int, Hatch>();
+            for (int i = 0; i < loops.Count; i++)
+                if (Depth(i) % 2 == 0)
+                    hatches[i] = new Hatch { Outer = loops[i].DuplicateCurve(), PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale };
+            for (int i = 0; i < loops.Count; i++)
+                if (Depth(i) % 2 == 1) hatches[parent[i]].Inner.Add(loops[i].DuplicateCurve());
+            return hatches.Values.ToArray();
+        }
         /// <summary>Outer loops when true, inner loops (holes) when false.</summary>
         public Curve[] Get3dCurves(bool outer) =>
             outer ? new[] { Outer.DuplicateCurve() } : Inner.Select(c => c.DuplicateCurve()).ToArray();

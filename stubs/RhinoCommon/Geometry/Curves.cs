@@ -207,6 +207,12 @@ namespace Rhino.Geometry
             _segments.Add(dup);
             return true;
         }
+        /// <summary>Reverses the order of the segments and each segment, for Curve.Reverse.</summary>
+        internal void ReverseSegments()
+        {
+            _segments.Reverse();
+            foreach (var s in _segments) s.Reverse();
+        }
         /// <summary>Nested poly curves are flattened on Append, so there is nothing left to do.</summary>
         public bool RemoveNesting() => false;
         internal override Point3d[] Points
