@@ -87,7 +87,7 @@ namespace SpacePlanner.Tests
             {
                 var office = Room(host.Doc, "Office", Color.Navy, Square(0, 0, 10));
                 var store = Room(host.Doc, "Store", Color.Gold, Square(10, 0, 5));
-                store.TranslateLabelOrigin(new Vector3d(20, 0, 0));
+                store.DragLabel(new Vector3d(20, 0, 0));
                 var param = new Param_Room();
                 param.SetPersistentData(office, store);
                 host.Place(param);

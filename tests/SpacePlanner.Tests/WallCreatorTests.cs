@@ -74,5 +74,49 @@ namespace SpacePlanner.Tests
                 Assert.Equal(7, Output(creator).Count);
             }
         }
+
+        [Fact]
+        public void StraightRunsOffsetsAndShortCurvesFollowTheirRules()
+        {
+            using (var host = new Host())
+            {
+                var layer = host.Layer("Walls");
+                host.Curve(layer, 0, 0, 10, 0);
+                host.Curve(layer, 10, 0, 20, 0);
+                host.Curve(layer, 0, 5, 0.0005, 5);
+                var walls = Output(Walls(host, 1, 0.25));
+
+                // Two walls in a straight run keep square ends at the joint; the short curve gives none.
+                Assert.Equal(2, walls.Count);
+                Assert.True(Has(walls[0].WallBound, 10, -0.75) && Has(walls[0].WallBound, 10, 0.25));
+                Assert.True(Has(walls[1].WallBound, 10, -0.75) && Has(walls[1].WallBound, 10, 0.25));
+                // Offset 0.25 moves both sides to the right: y = -0.75 and y = 0.25.
+                Assert.Equal(new[] { -0.75, 0.25 }, walls[0].OffsetedCurves.Select(c => c.PointAtStart.Y));
+                Assert.Equal(10, Area(walls[0].WallBound), 6);
+            }
+        }
+
+        [Fact]
+        public void ThicknessBranchesFollowLayerBranchesAndEmptyInputsWarn()
+        {
+            using (var host = new Host())
+            {
+                host.Curve(host.Layer("Walls"), 0, 0, 10, 0);
+                host.Curve(host.Layer("Walls::Inner"), 0, 5, 10, 5);
+                var creator = Walls(host);
+                var thickness = (Param_Number)creator.Params.Input[2];
+                thickness.PersistentData.Clear();
+                thickness.PersistentData.Append(new GH_Number(1), new GH_Path(0));
+                thickness.PersistentData.Append(new GH_Number(0.2), new GH_Path(1));
+                creator.ExpireSolution(true);
+                Assert.Equal(new[] { 1, 0.2 }, Output(creator).Select(w => w.WallThickness));
+
+                var empty = host.Place(new Comp_CreateWall(), 0, 400);
+                ReferencedParamTests.ClickMenu(empty.Params.Input[2], "Clear values");
+                ReferencedParamTests.ClickMenu(empty.Params.Input[3], "Clear values");
+                Assert.Equal(new[] { "Input parameter Ly failed to collect data", "Input parameter T failed to collect data", "Input parameter O failed to collect data" },
+                    empty.Params.Input.Where(p => p.Optional).SelectMany(p => ((GH_ActiveObject)p).RuntimeMessages(GH_RuntimeMessageLevel.Warning)));
+            }
+        }
     }
 }
