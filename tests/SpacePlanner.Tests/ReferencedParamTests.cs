@@ -113,6 +113,7 @@ namespace SpacePlanner.Tests
                 var style = new DimensionStyle { TextHeight = 2.5, Font = new Font("Serif"), TextHorizontalAlignment = TextHorizontalAlignment.Center };
                 var text = TextEntity.Create("Lobby", Plane.WorldXY, style, false, 0, 0);
                 text.MaskEnabled = true;
+                text.SetItalic(true);
                 var first = host.Doc.Objects.AddText(text);
                 var second = host.Doc.Objects.AddText(TextEntity.Create("Hall", new Plane(new Point3d(0, 10, 0), Vector3d.ZAxis), style, false, 0, 0));
                 var hatch = host.Doc.Objects.AddHatch(Hatch.Create(new[] { Square(0, 0, 1) }, 0, 0, 1)[0]);
@@ -133,6 +134,7 @@ namespace SpacePlanner.Tests
                 var copy = (TextEntity)host.Doc.Objects.FindId(baked.Single()).Geometry;
                 Assert.Equal(("Lobby", 2.5, "Serif", TextHorizontalAlignment.Center, true),
                     (copy.PlainText, copy.TextHeight, copy.Font.EnglishFamilyName, copy.TextHorizontalAlignment, copy.MaskEnabled));
+                Assert.True(copy.IsAllItalic() && !copy.IsAllBold());
                 Assert.Same(host.Doc.DimStyles.Current, copy.ParentDimensionStyle);
             }
         }
@@ -146,9 +148,11 @@ namespace SpacePlanner.Tests
             var plane = new Plane(new Point3d(3, 4, 0), new Vector3d(0, 1, 0), new Vector3d(-1, 0, 0));
             var text = TextEntity.Create("Kitchen\n12 m2", plane, style, false, 0, 0);
             text.MaskEnabled = true;
+            text.SetBold(true);
             var copy = Saved(new GH_TextEntity(text)).Value;
 
             Assert.Equal("Kitchen\n12 m2", copy.PlainText);
+            Assert.True(copy.IsAllBold());
             Assert.Equal(plane.Origin, copy.Plane.Origin);
             Assert.Equal(plane.XAxis, copy.Plane.XAxis);
             Assert.Equal(("Mono", Font.FontWeight.Bold, Font.FontStyle.Italic, true), (copy.Font.EnglishFamilyName, copy.Font.Weight, copy.Font.Style, copy.Font.Underlined));
@@ -172,6 +176,17 @@ namespace SpacePlanner.Tests
                 var text = new GH_TextEntity();
                 Assert.True(text.CastFrom(source));
                 Assert.Equal((expected, Plane.WorldXY), (text.Value.PlainText, text.Value.Plane));
+            }
+            var fromVector = new GH_TextEntity();
+            Assert.True(fromVector.CastFrom(new GH_Vector(new Vector3d(0, 4, 0))));
+            Assert.Equal(new Point3d(0, 4, 0), fromVector.Value.Plane.Origin);
+            using (var host = new Host())
+            {
+                var fromLayer = new GH_TextEntity();
+                host.Layer("Plan");
+                host.Layer("Plan::Doors");
+                Assert.True(fromLayer.CastFrom(new GH_Layer(host.Doc.Layers.FindName("Doors"))));
+                Assert.Equal("Plan::Doors", fromLayer.Value.PlainText);
             }
             Assert.False(new GH_TextEntity().CastFrom(new GH_Curve(Square(0, 0, 1))));
 
