@@ -124,7 +124,7 @@ namespace Rhino.DocObjects
             Attributes = attributes;
             Id = Guid.NewGuid();
         }
-        public Guid Id { get; }
+        public Guid Id { get; internal set; }
         public RhinoDoc Document { get; }
         public GeometryBase Geometry { get; internal set; }
         public ObjectAttributes Attributes { get; internal set; }

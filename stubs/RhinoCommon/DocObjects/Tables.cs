@@ -147,17 +147,21 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
         public bool ModifyAttributes(Guid objectId, ObjectAttributes newAttributes, bool quiet) => ModifyAttributes(FindId(objectId), newAttributes, quiet);
-        /// <summary>Gives the object new geometry, as the host does when an object is edited.</summary>
+        /// <summary>Gives the object new geometry, as the host does when an object is edited (Move):
+        /// the replace event, then the old object's deletion and the new one's addition, same id.</summary>
         public bool Replace(Guid objectId, Curve curve)
         {
             var old = FindId(objectId);
             if (old == null || old.IsDeleted || curve == null) return false;
             var oldGeometry = old.Geometry;
             var before = RhinoObject.Create(_doc, oldGeometry, old.Attributes);
+            before.Id = objectId;
             old.Geometry = curve.Duplicate();
             old.Geometry.IsDocumentControlled = true;
             _doc.RecordUndo(() => Replace(objectId, (Curve)oldGeometry));
             RhinoDoc.OnReplaceRhinoObject(new RhinoReplaceObjectEventArgs(before, old));
+            RhinoDoc.OnDeleteRhinoObject(new RhinoObjectEventArgs(before));
+            RhinoDoc.OnAddRhinoObject(new RhinoObjectEventArgs(old));
             return true;
         }
 
