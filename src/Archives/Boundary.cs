@@ -8,7 +8,6 @@ using Rhino.Geometry.Intersect;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 
-
 namespace SpacePlanner.Archives
 {
     /// <summary>
