@@ -55,12 +55,7 @@ namespace SpacePlanner.Examples
             Instances.ActiveCanvas = canvas;
             var picker = new Comp_LayerPicker();
             ghDoc.AddObject(picker, true);
-            var walls = new Comp_CreateWall();
-            walls.Attributes.Pivot = new PointF(200, 0);
-            ((Param_Number)walls.Params.Input[2]).SetPersistentData(new GH_Number(thickness));
-            ((Param_Number)walls.Params.Input[3]).SetPersistentData(new GH_Number(offset));
-            walls.Params.Input[0].AddSource(picker);
-            ghDoc.AddObject(walls, true);
+            var walls = Place(ghDoc, new Comp_CreateWall(), 0, picker, 2, thickness, offset);
             IGH_Component rooms = PlaceRoomGenerator(ghDoc, picker, thickness, offset);
 
             // Click All under the list, as a user would.
@@ -82,7 +77,7 @@ namespace SpacePlanner.Examples
                 foreach (var goo in rooms.Params.Output[0].VolatileData.Paths.SelectMany(p => rooms.Params.Output[0].VolatileData.get_Branch(p).Cast<IGH_Goo>()))
                 {
                     var room = (GH_Room)goo;
-                    Console.WriteLine("  {0}: {1} {2}, label at {3}", room.RM_Attribute.AttributeName, F(room.RM_Area), doc.ModelUnitSystem, P(room.RM_LabelOrigin));
+                    Console.WriteLine("  {0}: {1} {2}, label at {3}", room.RM_Attribute.AttributeName, F(room.RM_Area), new DocProperty(doc).DocUnit, P(room.RM_LabelOrigin));
                 }
             }
 
@@ -106,15 +101,19 @@ namespace SpacePlanner.Examples
             }
         }
 
-        private static IGH_Component CreateRoomGenerator(GH_Document ghDoc, IGH_Param layers, double thickness, double offset)
+        private static IGH_Component CreateRoomGenerator(GH_Document ghDoc, IGH_Param layers, double thickness, double offset) =>
+            Place(ghDoc, new Comp_RoomGen(), 120, layers, 1, thickness, offset);
+
+        /// <summary>Places the component right of the picker, its layer input wired to the picker,
+        /// and the thickness and offset inputs (from index thicknessInput) set.</summary>
+        private static T Place<T>(GH_Document ghDoc, T component, float y, IGH_Param layers, int thicknessInput, double thickness, double offset) where T : GH_Component
         {
-            var rooms = new Comp_RoomGen();
-            rooms.Attributes.Pivot = new PointF(200, 120);
-            ((Param_Number)rooms.Params.Input[1]).SetPersistentData(new GH_Number(thickness));
-            ((Param_Number)rooms.Params.Input[2]).SetPersistentData(new GH_Number(offset));
-            rooms.Params.Input[0].AddSource(layers);
-            ghDoc.AddObject(rooms, true);
-            return rooms;
+            component.Attributes.Pivot = new PointF(200, y);
+            ((Param_Number)component.Params.Input[thicknessInput]).SetPersistentData(new GH_Number(thickness));
+            ((Param_Number)component.Params.Input[thicknessInput + 1]).SetPersistentData(new GH_Number(offset));
+            component.Params.Input[0].AddSource(layers);
+            ghDoc.AddObject(component, true);
+            return component;
         }
 
         private static double Number(string s) => double.Parse(s.Trim(), CultureInfo.InvariantCulture);
