@@ -92,7 +92,6 @@ namespace Grasshopper.Kernel.Data
             return i >= 0 ? _branches[i] : null;
         }
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
-        public GH_Path get_Path(int index) => _paths[index];
         /// <summary>The item at this path and index, or null when either is missing.</summary>
         public T get_DataItem(GH_Path path, int index)
         {
@@ -104,7 +103,6 @@ namespace Grasshopper.Kernel.Data
             _paths.Clear();
             _branches.Clear();
         }
-        public IEnumerable<T> AllData(bool skipNulls) => this.Where(x => !skipNulls || x != null);
 
         /// <summary>Every item, branch by branch.</summary>
         public IEnumerator<T> GetEnumerator() => _branches.SelectMany(b => b).ToList().GetEnumerator();

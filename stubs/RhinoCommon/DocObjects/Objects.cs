@@ -99,7 +99,6 @@ namespace Rhino.DocObjects
             return true;
         }
         public string GetUserString(string key) => _userStrings.TryGetValue(key, out var v) ? v : null;
-        public int UserStringCount => _userStrings.Count;
         public int[] GetGroupList() => _groups.Count == 0 ? null : _groups.ToArray();
         public void AddToGroup(int groupIndex) { if (!_groups.Contains(groupIndex)) _groups.Add(groupIndex); }
 
@@ -245,6 +244,5 @@ namespace Rhino.DocObjects
         /// <summary>Include objects that are hidden or on hidden layers.</summary>
         public bool HiddenObjects { get; set; }
         public bool DeletedObjects { get; set; }
-        public bool SelectedObjectsFilter { get; set; }
     }
 }

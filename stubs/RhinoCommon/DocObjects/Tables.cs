@@ -177,8 +177,7 @@ namespace Rhino.DocObjects.Tables
                 (filter.DeletedObjects || !o.IsDeleted)
                 && (o.ObjectType & filter.ObjectTypeFilter) != 0
                 && (filter.LayerIndexFilter < 0 || o.Attributes.LayerIndex == filter.LayerIndexFilter)
-                && (filter.HiddenObjects || (o.Attributes.Visible && (_doc.Layers.FindIndex(o.Attributes.LayerIndex)?.IsVisible ?? true)))
-                && (!filter.SelectedObjectsFilter || o.Selected)).ToArray();
+                && (filter.HiddenObjects || (o.Attributes.Visible && (_doc.Layers.FindIndex(o.Attributes.LayerIndex)?.IsVisible ?? true)))).ToArray();
         }
         /// <summary>Selected objects in the order they were selected.</summary>
         public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) =>

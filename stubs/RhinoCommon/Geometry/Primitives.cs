@@ -57,7 +57,6 @@ namespace Rhino.Geometry
         public static Vector3d Unset => new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
-        public bool IsZero => X == 0 && Y == 0 && Z == 0;
         public bool Unitize()
         {
             double l = Length;
@@ -105,18 +104,12 @@ namespace Rhino.Geometry
         public static Vector3d operator /(Vector3d a, double t) => new Vector3d(a.X / t, a.Y / t, a.Z / t);
         public static bool operator ==(Vector3d a, Vector3d b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
         public static bool operator !=(Vector3d a, Vector3d b) => !(a == b);
-        public static implicit operator Vector3d(Vector3f v) => new Vector3d(v.X, v.Y, v.Z);
         public bool Equals(Vector3d other) => this == other;
         public override bool Equals(object obj) => obj is Vector3d v && this == v;
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 397) ^ (Z.GetHashCode() * 7919);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
     }
 
-    /// <summary>Single precision vector, only here so conversions read like the host's.</summary>
-    public struct Vector3f
-    {
-        public float X, Y, Z;
-    }
 
     public static class RhinoMath
     {
@@ -136,9 +129,7 @@ namespace Rhino.Geometry
         public double Mid => 0.5 * (T0 + T1);
         public double Length => T1 - T0;
         public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
-        public bool IncludesParameter(double t) => t >= Min && t <= Max;
         public double ParameterAt(double normalized) => T0 + normalized * (T1 - T0);
-        public double NormalizedParameterAt(double t) => (t - T0) / (T1 - T0);
         public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
     }
@@ -224,8 +215,6 @@ namespace Rhino.Geometry
             get => M[row * 4 + column];
             set => M[row * 4 + column] = value;
         }
-        public double M00 { get => this[0, 0]; set => this[0, 0] = value; }
-        public double M11 { get => this[1, 1]; set => this[1, 1] = value; }
 
         public static Transform Identity
         {
@@ -436,12 +425,6 @@ namespace Rhino.Geometry
         public Interval Y { get; }
         public double Width => Math.Abs(X.Length);
         public double Height => Math.Abs(Y.Length);
-        public Point3d Corner(int index)
-        {
-            double u = index == 0 || index == 3 ? X.T0 : X.T1;
-            double v = index < 2 ? Y.T0 : Y.T1;
-            return Plane.PointAt(u, v);
-        }
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "R({0} x {1})", Width, Height);
     }
 
@@ -461,12 +444,6 @@ namespace Rhino.Geometry
         public double Length => From.DistanceTo(To);
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public Point3d PointAt(double t) => From + (To - From) * t;
-        public double ClosestParameter(Point3d p)
-        {
-            var d = To - From;
-            double l2 = Vector3d.Multiply(d, d);
-            return l2 == 0 ? 0 : Vector3d.Multiply(p - From, d) / l2;
-        }
         public override string ToString() => $"{From},{To}";
     }
 
@@ -486,7 +463,6 @@ namespace Rhino.Geometry
         public bool IsValid => Count >= 2 && Length > 0;
         public bool IsClosed => Count > 2 && this[0] == this[Count - 1];
         public int SegmentCount => Math.Max(0, Count - 1);
-        public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
     }
