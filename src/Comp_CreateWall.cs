@@ -87,7 +87,8 @@ namespace SpacePlanner
             pManager.AddNumberParameter("Wall Thickness", "T", "Tickness of the Location Curve, ata represention of the wall thickness", GH_ParamAccess.tree, DEFAULTTHICKNESS);
             pManager.AddNumberParameter("Wall Offset", "O", "Offset the wall to the right with the given value", GH_ParamAccess.tree, 0.0);
             // Layer, thickness and offset inputs are optional, so a solve can run with empty
-            // trees; only a warning is raised for each empty input.
+            // trees; a warning is raised for each empty input, and an empty thickness or offset
+            // ends the solve.
             pManager[0].Optional = true;
             pManager[2].Optional = true;
             pManager[3].Optional = true;
@@ -119,7 +120,10 @@ namespace SpacePlanner
                 Params.Input[2].AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter T failed to collect data"); }
             if (_wallOffsetTree.IsEmpty) {
                 Params.Input[3].AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Input parameter O failed to collect data"); }
+            if (_wallThicknessTree.IsEmpty || _wallOffsetTree.IsEmpty) { return; }
             #endregion
+
+            DocProperty.SetNewBasePlane(_basePlane);
 
             PerformanceAnalyzer.Analyze("@--CreateWall_original", () => {
                 Walls = WallCore.CreateWallsFromLayers(_layerTree, _wallThicknessTree, _wallOffsetTree, DocProperty);

@@ -364,6 +364,7 @@ namespace SpacePlanner
             {
                 Params.Input[4].AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Input parameter S failed to collect data");
             }
+            if (_wallThicknessTree.IsEmpty || _wallOffsetTree.IsEmpty) return;
             // Planes are compared by their string form; a change in plane or label height flags a
             // label-only update before the solve.
             if (_basePlane.ToString() != _previousPlan.ToString()

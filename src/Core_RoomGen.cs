@@ -236,9 +236,9 @@ namespace SpacePlanner
 
                 if (_roomViewModel.IsOkayClicked)
                 {
-                    // A non-null new name sets the colour of an existing attribute that has that
+                    // A non-empty new name sets the colour of an existing attribute that has that
                     // name, and that also recolours rooms that were not picked.
-                    if (_roomViewModel.NewAttributeName != null)
+                    if (!string.IsNullOrEmpty(_roomViewModel.NewAttributeName))
                     {
                         RoomAttribute ra;
 
@@ -727,7 +727,7 @@ namespace SpacePlanner
                 if (!wall.ZeroThickness)
                 {
                     wallBoundList.Add(wall.WallBound);
-                    wallTree.Insert(wall.Boundingbox, idx);
+                    if (wall.WallBound != null) wallTree.Insert(wall.WallBound.GetBoundingBox(false), idx);
                 }
                 else
                 {

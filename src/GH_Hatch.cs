@@ -156,8 +156,7 @@ namespace SpacePlanner
         {
             get
             {
-                // Any non-empty id counts as referenced, even after the document object has gone,
-                // until LoadGeometry clears it.
+                // Any non-empty id counts as referenced, even after the document object has gone.
                 return !(this.m_referenceId == Guid.Empty);
             }
         }
@@ -233,8 +232,8 @@ namespace SpacePlanner
         public override bool LoadGeometry(RhinoDoc doc)
         {
             Util.WriteLine("@ Load Geometry");
-            // Resolves the stored id against the document. If it fails, the id is cleared, so the
-            // goo stops counting as referenced.
+            // Resolves the stored id against the document. If it fails, the id is kept, so the
+            // goo still counts as referenced and finds its object again once it is back.
             if (this.m_referenceId != Guid.Empty)
             {
                 ObjRef objRef = new ObjRef(this.m_referenceId);
@@ -244,7 +243,6 @@ namespace SpacePlanner
                     this.m_referenceId = objRef.ObjectId;
                     return true;
                 }
-                this.m_referenceId = Guid.Empty;
                 return false;
             }
             return false;

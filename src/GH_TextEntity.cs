@@ -248,9 +248,8 @@ namespace SpacePlanner
                     ComputeTransform();
                     return true;
                 }
-                // When the referenced object is gone, the goo drops its reference and becomes
-                // invalid. Write then stores it as non-referenced.
-                m_referenceId = Guid.Empty;
+                // When the referenced object is gone, the goo keeps its reference and becomes
+                // invalid. Write then stores only the id.
                 m_dimStyle = new DimensionStyle();
                 m_testXform = new Transform();
                 return false;
@@ -601,8 +600,7 @@ namespace SpacePlanner
         public override bool Write(GH_IWriter writer)
         {
             Util.WriteLine("@WRITE");
-            // This reads m_value without a check, so writing an invalid goo throws.
-            Util.WriteLine("@ height: {0}, scale: {1}", m_value.TextHeight, m_value.DimensionScale);
+            Util.WriteLine("@ height: {0}, scale: {1}", m_value?.TextHeight, m_value?.DimensionScale);
             writer.SetGuid("reference id", m_referenceId);
 
             // Referenced text stores only its id. On read, the text is fetched again from the

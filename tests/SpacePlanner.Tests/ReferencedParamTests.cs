@@ -106,6 +106,41 @@ namespace SpacePlanner.Tests
         }
 
         [Fact]
+        public void ReferencesToDeletedObjectsAreSavedAndComeBackWithUndo()
+        {
+            using (var host = new Host())
+            {
+                var hatch = host.Doc.Objects.AddHatch(Hatch.Create(new[] { Square(0, 0, 4) }, 0, 0, 1)[0]);
+                var text = host.Doc.Objects.AddText(TextEntity.Create("Hall", Plane.WorldXY, new DimensionStyle(), false, 0, 0));
+                host.Doc.EndCommand("Paste");
+                foreach (var id in new[] { hatch, text }) host.Doc.Objects.Select(id);
+                var hatches = host.Place(new Param_Hatch());
+                var texts = host.Place(new Param_TextEntity());
+                ClickMenu(hatches, "Set one Hatch");
+                ClickMenu(texts, "Set one 3d Text");
+                host.Doc.Objects.Delete(hatch, true);
+                host.Doc.Objects.Delete(text, true);
+                host.Doc.EndCommand("Delete");
+
+                foreach (var (param, reopened) in new (IGH_Param, IGH_Param)[] { (hatches, new Param_Hatch()), (texts, new Param_TextEntity()) })
+                {
+                    param.ExpireSolution(true);
+                    var archive = new GH_Archive();
+                    param.Write(archive.CreateTopLevelNode("Param"));
+                    var file = new GH_Archive();
+                    file.Deserialize_Xml(archive.Serialize_Xml());
+                    reopened.Read(file.GetRootNode);
+                    reopened.Write(new GH_Archive().CreateTopLevelNode("Param"));
+                }
+                host.Doc.Undo();
+                hatches.ExpireSolution(true);
+                texts.ExpireSolution(true);
+                Assert.True(Data(hatches).Single().IsValid && Data(texts).Single().IsValid);
+                Assert.Equal((hatch, text), (Data(hatches).Single().ReferenceID, Data(texts).Single().ReferenceID));
+            }
+        }
+
+        [Fact]
         public void TextsArePickedPreviewedAndBakedWithTheirStyle()
         {
             using (var host = new Host())

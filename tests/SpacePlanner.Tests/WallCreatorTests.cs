@@ -110,6 +110,8 @@ namespace SpacePlanner.Tests
                 thickness.PersistentData.Append(new GH_Number(0.2), new GH_Path(1));
                 creator.ExpireSolution(true);
                 Assert.Equal(new[] { 1, 0.2 }, Output(creator).Select(w => w.WallThickness));
+                ReferencedParamTests.ClickMenu(thickness, "Clear values");
+                Assert.Empty(creator.RuntimeMessages(GH_RuntimeMessageLevel.Error));
 
                 var empty = host.Place(new Comp_CreateWall(), 0, 400);
                 ReferencedParamTests.ClickMenu(empty.Params.Input[2], "Clear values");
