@@ -10,7 +10,8 @@ namespace SpacePlanner
     /// Finds the pole of inaccessibility of a room region: the point inside the outer loop and
     /// outside every hole that lies farthest from all loops, so the label sits in the widest part
     /// of the room. Square cells over the outer loop are split best first until no cell can hold a
-    /// point farther away by more than the document's tolerance.
+    /// point farther away by more than the precision: a thousandth of the first cells' size, never
+    /// finer than the document's tolerance.
     /// </summary>
     public class PolylinePole
     {
@@ -32,6 +33,44 @@ namespace SpacePlanner
         }
 
         /// <summary>
+        /// Cells kept as a binary heap on MaxDistance, so the most promising cell comes first.
+        /// </summary>
+        private class CellQueue
+        {
+            private readonly List<Cell> _cells = new List<Cell>();
+            public int Count => _cells.Count;
+
+            public void Add(Cell cell)
+            {
+                _cells.Add(cell);
+                for (int i = _cells.Count - 1; i > 0 && _cells[(i - 1) / 2].MaxDistance < _cells[i].MaxDistance; i = (i - 1) / 2)
+                    Swap(i, (i - 1) / 2);
+            }
+
+            public Cell TakeBest()
+            {
+                Cell best = _cells[0];
+                _cells[0] = _cells[_cells.Count - 1];
+                _cells.RemoveAt(_cells.Count - 1);
+                for (int i = 0, next = 0; ; i = next)
+                {
+                    int left = 2 * i + 1, right = left + 1;
+                    if (left < _cells.Count && _cells[left].MaxDistance > _cells[next].MaxDistance) next = left;
+                    if (right < _cells.Count && _cells[right].MaxDistance > _cells[next].MaxDistance) next = right;
+                    if (next == i) return best;
+                    Swap(i, next);
+                }
+            }
+
+            private void Swap(int a, int b)
+            {
+                Cell cell = _cells[a];
+                _cells[a] = _cells[b];
+                _cells[b] = cell;
+            }
+        }
+
+        /// <summary>
         /// regionCurves holds the outer loop first, then the holes. The search runs in the outer
         /// loop's plane and the point is returned in world coordinates.
         /// </summary>
@@ -47,8 +86,9 @@ namespace SpacePlanner
 
             BoundingBox box = loops[0].GetBoundingBox(true);
             double cellSize = Math.Min(box.Max.X - box.Min.X, box.Max.Y - box.Min.Y);
+            double precision = Math.Max(tolerance, cellSize / 1000);
             Cell best = new Cell(box.Center.X, box.Center.Y, 0, loops, tolerance);
-            var cells = new List<Cell>();
+            var cells = new CellQueue();
             if (cellSize > 0)
             {
                 for (double x = box.Min.X; x < box.Max.X; x += cellSize)
@@ -58,15 +98,11 @@ namespace SpacePlanner
 
             while (cells.Count > 0)
             {
-                // Most promising cell first.
-                int next = 0;
-                for (int i = 1; i < cells.Count; i++)
-                    if (cells[i].MaxDistance > cells[next].MaxDistance) next = i;
-                Cell cell = cells[next];
-                cells.RemoveAt(next);
+                Cell cell = cells.TakeBest();
 
                 if (cell.Distance > best.Distance) best = cell;
-                if (cell.MaxDistance - best.Distance <= tolerance) continue;
+                // No cell left can beat the best point by more than the precision.
+                if (cell.MaxDistance - best.Distance <= precision) break;
 
                 double h = cell.HalfSize / 2;
                 cells.Add(new Cell(cell.X - h, cell.Y - h, h, loops, tolerance));
