@@ -343,9 +343,16 @@ namespace SpacePlanner
             {
                 try
                 {
-                    // The boundary takes the colour the parameter chose (selected, overridden or
-                    // default). The fill stays transparent in wire mode.
-                    args.Pipeline.DrawHatch(m_value, Color.Transparent, args.Color);
+                    // With the override set, the boundary uses BoundColor instead of the preview
+                    // colour Grasshopper passes in. The fill stays transparent in wire mode.
+                    if (m_colorOverwritted)
+                    {
+                        args.Pipeline.DrawHatch(m_value, Color.Transparent, m_boundColor);
+                    }
+                    else
+                    {
+                        args.Pipeline.DrawHatch(m_value, Color.Transparent, args.Color);
+                    }
                 }
                 catch (DocumentCollectedException ex)
                 {

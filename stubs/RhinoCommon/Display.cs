@@ -122,16 +122,6 @@ namespace Rhino.Display
         /// <summary>Pixels around a point pick.</summary>
         public int PickRadius { get; set; } = 3;
 
-        public bool ZoomBoundingBox(BoundingBox box)
-        {
-            if (!box.IsValid) return false;
-            Target = box.Center;
-            var d = box.Diagonal;
-            Scale = Math.Max(Math.Max(d.X / (Size.Width * 0.9), d.Y / (Size.Height * 0.9)), 1e-6);
-            return true;
-        }
-        public Point2d WorldToClient(Point3d world) =>
-            new Point2d((world.X - Target.X) / Scale + Size.Width / 2.0, Size.Height / 2.0 - (world.Y - Target.Y) / Scale);
         /// <summary>The line through the pixel, from above the construction plane to below it.</summary>
         public Line ClientToWorld(Point clientPoint)
         {

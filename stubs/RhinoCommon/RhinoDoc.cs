@@ -20,20 +20,15 @@ namespace Rhino
     {
         internal DocumentEventArgs(RhinoDoc doc) { Document = doc; }
         public RhinoDoc Document { get; }
-        public uint DocumentSerialNumber => Document?.RuntimeSerialNumber ?? 0;
     }
 
     public class DocumentOpenEventArgs : DocumentEventArgs
     {
-        internal DocumentOpenEventArgs(RhinoDoc doc, string fileName) : base(doc) { FileName = fileName; }
-        public string FileName { get; }
-        public bool Merge => false;
-        public bool Reference => false;
+        internal DocumentOpenEventArgs(RhinoDoc doc) : base(doc) { }
     }
 
     public sealed class RhinoDoc : IDisposable
     {
-        private static uint _serials;
         private static RhinoDoc _active;
         private readonly List<List<Action>> _undo = new List<List<Action>>();
         private readonly List<List<Action>> _redo = new List<List<Action>>();
@@ -44,7 +39,6 @@ namespace Rhino
         private RhinoDoc(string name)
         {
             Name = name;
-            RuntimeSerialNumber = ++_serials;
             Layers = new LayerTable(this);
             Objects = new ObjectTable(this);
             Groups = new GroupTable(this);
@@ -74,7 +68,6 @@ namespace Rhino
 
         /// <summary>The file name; null for a drawing that was never saved.</summary>
         public string Name { get; private set; }
-        public uint RuntimeSerialNumber { get; }
         public double ModelAbsoluteTolerance { get; set; } = 0.001;
         public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
         public double ModelAngleToleranceDegrees
@@ -101,7 +94,7 @@ namespace Rhino
         {
             var doc = new RhinoDoc(name);
             ActiveDoc = doc;
-            EndOpenDocument?.Invoke(null, new DocumentOpenEventArgs(doc, name));
+            EndOpenDocument?.Invoke(null, new DocumentOpenEventArgs(doc));
             return doc;
         }
 

@@ -44,15 +44,13 @@ namespace Rhino.Commands
 
     public class CommandEventArgs : EventArgs
     {
-        internal CommandEventArgs(string englishName, RhinoDoc doc, Result result)
+        internal CommandEventArgs(string englishName, RhinoDoc doc)
         {
             CommandEnglishName = englishName;
             Document = doc;
-            CommandResult = result;
         }
         public string CommandEnglishName { get; }
         public RhinoDoc Document { get; }
-        public Result CommandResult { get; }
     }
 
     public abstract class Command
@@ -60,7 +58,7 @@ namespace Rhino.Commands
         public static event EventHandler<CommandEventArgs> EndCommand;
 
         /// <summary>Host side: the command of this English name has finished on the document.</summary>
-        public static void RaiseEndCommand(string englishName, RhinoDoc doc, Result result = Result.Success) =>
-            EndCommand?.Invoke(null, new CommandEventArgs(englishName, doc, result));
+        public static void RaiseEndCommand(string englishName, RhinoDoc doc) =>
+            EndCommand?.Invoke(null, new CommandEventArgs(englishName, doc));
     }
 }

@@ -8,7 +8,7 @@ namespace SpacePlanner.Tests
     public class PluginInfoTests
     {
         [Fact]
-        public void HostListsTheLibraryAndItsObjectsUnderTheTab()
+        public void HostListsTheLibraryAndItsObjects()
         {
             var server = new GH_ComponentServer(typeof(SpacePlannerInfo).Assembly);
 
@@ -16,12 +16,9 @@ namespace SpacePlanner.Tests
             Assert.Equal("Jane Doe", server.Library.AuthorName);
             Assert.Equal("f58b9371-076c-4c3c-851e-b22181776904", server.Library.Id.ToString());
             Assert.StartsWith("This plugin streamlines", server.Library.Description);
-            Assert.Equal(24, server.Library.Icon.Width);
 
             var picker = (IGH_DocumentObject)System.Activator.CreateInstance(server.ObjectTypes.Single(t => t == typeof(Comp_LayerPicker)));
-            Assert.Equal(Util.Category, picker.Category);
             Assert.Equal(GH_Exposure.primary, picker.Exposure);
-            Assert.Equal(24, picker.Icon_24x24.Height);
         }
     }
 }

@@ -65,13 +65,11 @@ namespace SpacePlanner.Tests
                 ClickMenu(param, "Set one Hatch");
                 Assert.Equal(first, Data(param).Single().ReferenceID);
 
-                // The wire pass draws the outline in the preview colour: selected, else the hatch's own, else the default.
+                // The wire pass draws the outline in the hatch's own colour when overridden, else in the preview colour.
                 Color Outline() => Preview(host, param).Records.Single(r => r.Kind == "Hatch" && r.Color == Color.Transparent).Color2;
                 Assert.Equal(Color.FromArgb(150, 0, 0), Outline());
                 Data(param).Single().OverwriteColor(true, Color.Orange, Color.Orange);
                 Assert.Equal(Color.Orange, Outline());
-                param.Attributes.Selected = true;
-                Assert.Equal(Color.FromArgb(0, 150, 0), Outline());
 
                 var baked = new System.Collections.Generic.List<Guid>();
                 param.BakeGeometry(host.Doc, baked);

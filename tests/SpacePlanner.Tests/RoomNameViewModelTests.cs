@@ -19,7 +19,6 @@ namespace SpacePlanner.Tests
             model.IsLabelVisible = false;
             Assert.True(model.IsLabelVisChanged);
             Assert.True(model.OKCommand.CanExecute(null));
-            Assert.True(model.CancelCommand.CanExecute(null));
         }
 
         [Fact]

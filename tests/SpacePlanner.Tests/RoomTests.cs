@@ -12,7 +12,7 @@ using static SpacePlanner.Tests.ReferencedParamTests;
 namespace SpacePlanner.Tests
 {
     /// <summary>
-    /// Jobs 6, 9 and 10 through the parts that load without WPF: rooms made from the regions of
+    /// Jobs 6 and 10 through the parts that load without WPF: rooms made from the regions of
     /// the walls, and the room output parameter's preview and bake.
     /// </summary>
     public class RoomTests

@@ -11,7 +11,6 @@ namespace Grasshopper.Kernel
 {
     public interface IGH_Attributes
     {
-        IGH_DocumentObject DocObject { get; }
         IGH_Attributes Parent { get; set; }
         PointF Pivot { get; set; }
         RectangleF Bounds { get; set; }
@@ -19,7 +18,6 @@ namespace Grasshopper.Kernel
         PointF InputGrip { get; }
         PointF OutputGrip { get; }
         bool HasInputGrip { get; }
-        bool HasOutputGrip { get; }
         string PathName { get; }
         bool TooltipEnabled { get; }
         void ExpireLayout();
@@ -40,7 +38,6 @@ namespace Grasshopper.Kernel.Attributes
     {
         protected GH_Attributes(T owner) { Owner = owner; }
         public T Owner { get; }
-        public IGH_DocumentObject DocObject => Owner;
         public IGH_Attributes Parent { get; set; }
         public PointF Pivot { get; set; }
         public RectangleF Bounds { get; set; }
@@ -48,7 +45,6 @@ namespace Grasshopper.Kernel.Attributes
         public virtual PointF InputGrip => new PointF(Bounds.Left, Bounds.Top + Bounds.Height / 2);
         public virtual PointF OutputGrip => new PointF(Bounds.Right, Bounds.Top + Bounds.Height / 2);
         public virtual bool HasInputGrip => true;
-        public virtual bool HasOutputGrip => true;
         public virtual string PathName => Owner.Name;
         public virtual bool TooltipEnabled => false;
 

@@ -25,11 +25,10 @@ namespace Grasshopper.Kernel
 
     public class GH_ParamServerEventArgs : EventArgs
     {
-        internal GH_ParamServerEventArgs(GH_ParameterSide side, int index, IGH_Param parameter)
+        internal GH_ParamServerEventArgs(int index, IGH_Param parameter)
         {
-            ParameterSide = side; ParameterIndex = index; Parameter = parameter;
+            ParameterIndex = index; Parameter = parameter;
         }
-        public GH_ParameterSide ParameterSide { get; }
         public int ParameterIndex { get; }
         public IGH_Param Parameter { get; }
     }
@@ -44,7 +43,7 @@ namespace Grasshopper.Kernel
         internal void OnSourcesChanged(IGH_Param param)
         {
             int i = Input.IndexOf(param);
-            if (i >= 0) ParameterSourcesChanged?.Invoke(this, new GH_ParamServerEventArgs(GH_ParameterSide.Input, i, param));
+            if (i >= 0) ParameterSourcesChanged?.Invoke(this, new GH_ParamServerEventArgs(i, param));
         }
     }
 
@@ -53,7 +52,6 @@ namespace Grasshopper.Kernel
         private readonly GH_Component _owner;
         internal GH_InputParamManager(GH_Component owner) { _owner = owner; }
         public IGH_Param this[int index] => _owner.Params.Input[index];
-        public int ParamCount => _owner.Params.Input.Count;
 
         public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
         {
@@ -99,10 +97,8 @@ namespace Grasshopper.Kernel
 
     public interface IGH_DataAccess
     {
-        int Iteration { get; }
         bool GetData<T>(int index, ref T destination);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
-        bool SetData(int paramIndex, object data);
         bool SetDataList(int paramIndex, IEnumerable data);
         bool SetDataTree(int paramIndex, IGH_Structure tree);
     }
@@ -112,7 +108,6 @@ namespace Grasshopper.Kernel
     {
         private readonly GH_Component _owner;
         internal GH_DataAccess(GH_Component owner) { _owner = owner; }
-        public int Iteration => 0;
 
         /// <summary>The first item of the input, turned from goo into the requested value type.</summary>
         public bool GetData<T>(int index, ref T destination)
@@ -140,7 +135,6 @@ namespace Grasshopper.Kernel
             }
             return true;
         }
-        public bool SetData(int paramIndex, object data) => SetDataList(paramIndex, new[] { data });
         public bool SetDataList(int paramIndex, IEnumerable data)
         {
             var tree = new GH_Structure<IGH_Goo>();

@@ -1,5 +1,6 @@
-// Stand-in for the host: Grasshopper.Kernel.GH_Convert. Curves are encoded as bytes (kind,
-// vertices and parameters of each piece) and decoded back into the same curve.
+// Stand-in for the host: Grasshopper.Kernel.GH_Convert. Curves are encoded as bytes (whether it
+// is a polycurve, then the vertices of each piece) and decoded back into lines and polylines
+// through the same vertices.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

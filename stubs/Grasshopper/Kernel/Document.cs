@@ -126,7 +126,6 @@ namespace Grasshopper.Kernel
         public virtual Guid Id => Guid.Empty;
         public virtual string AuthorName => "";
         public virtual string AuthorContact => "";
-        public virtual string Version => "1.0";
     }
 
     /// <summary>Host side: what the host finds in a plug-in assembly it loads.</summary>

@@ -24,7 +24,6 @@ namespace Grasshopper.Kernel
     public enum GH_GetterResult { success = 0, cancel = 1, accept = 2 }
     public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 10, Error = 20 }
     public enum GH_DocumentContext { Unknown = 0, Loaded = 1, Unloaded = 2, Open = 3, Close = 4, Lock = 5, Unlock = 6 }
-    public enum GH_ParameterSide { Input = 0, Output = 1 }
 
     public class GH_InstanceDescription
     {
@@ -52,7 +51,6 @@ namespace Grasshopper.Kernel
         Bitmap Icon_24x24 { get; }
         IGH_Attributes Attributes { get; set; }
         void CreateAttributes();
-        GH_Document OnPingDocument();
         void ExpireSolution(bool recompute);
         void AddedToDocument(GH_Document document);
         void RemovedFromDocument(GH_Document document);
@@ -101,8 +99,6 @@ namespace Grasshopper.Kernel
             set => _attributes = value;
         }
         public abstract void CreateAttributes();
-
-        public GH_Document OnPingDocument() => Document;
 
         /// <summary>Marks this object and everything downstream as out of date, and solves the
         /// document again when asked to.</summary>
@@ -176,8 +172,6 @@ namespace Grasshopper.Kernel
             _messages.Add(new KeyValuePair<GH_RuntimeMessageLevel, string>(level, text));
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) =>
             _messages.Where(m => m.Key == level).Select(m => m.Value).ToList();
-        public GH_RuntimeMessageLevel RuntimeMessageLevel =>
-            _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key);
         public void ClearRuntimeMessages() => _messages.Clear();
     }
 

@@ -57,7 +57,6 @@ namespace Grasshopper.Kernel.Types
         BoundingBox Boundingbox { get; }
         Guid ReferenceID { get; set; }
         bool IsReferencedGeometry { get; }
-        bool IsGeometryLoaded { get; }
         bool LoadGeometry();
         bool LoadGeometry(RhinoDoc doc);
         IGH_GeometricGoo DuplicateGeometry();
@@ -73,10 +72,8 @@ namespace Grasshopper.Kernel.Types
         public abstract BoundingBox Boundingbox { get; }
         public virtual Guid ReferenceID { get; set; }
         public virtual bool IsReferencedGeometry => ReferenceID != Guid.Empty;
-        public virtual bool IsGeometryLoaded => m_value != null;
         public bool LoadGeometry() => LoadGeometry(RhinoDoc.ActiveDoc);
         public virtual bool LoadGeometry(RhinoDoc doc) => false;
-        public virtual void ClearCaches() { }
         public override IGH_Goo Duplicate() => DuplicateGeometry();
         public abstract IGH_GeometricGoo DuplicateGeometry();
         public abstract BoundingBox GetBoundingBox(Transform xform);

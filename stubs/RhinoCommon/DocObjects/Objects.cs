@@ -40,7 +40,7 @@ namespace Rhino.DocObjects
         private void Changed()
         {
             Doc?.CheckOpen();
-            if (Doc != null) RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(Doc, Index, LayerTableEventType.Modified));
+            if (Doc != null) RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(Doc, Index));
         }
 
         public Guid Id { get; }
@@ -87,7 +87,6 @@ namespace Rhino.DocObjects
         public ObjectColorSource ColorSource { get; set; }
         public Color ObjectColor { get; set; } = Color.Black;
         public ObjectPlotColorSource PlotColorSource { get; set; }
-        public Color PlotColor { get; set; } = Color.Black;
         public ObjectPlotWeightSource PlotWeightSource { get; set; }
         public double PlotWeight { get; set; }
         public int DisplayOrder { get; set; }
@@ -144,7 +143,6 @@ namespace Rhino.DocObjects
                 }
             }
         }
-        public int IsSelected(bool checkSubObjects) => Selected ? 2 : 0;
         public int Select(bool on)
         {
             Selected = on;
@@ -177,12 +175,10 @@ namespace Rhino.DocObjects
     public class HatchObject : RhinoObject
     {
         internal HatchObject(RhinoDoc doc, GeometryBase g, ObjectAttributes a) : base(doc, g, a) { }
-        public Hatch HatchGeometry => (Hatch)Geometry;
     }
     public class TextObject : RhinoObject
     {
         internal TextObject(RhinoDoc doc, GeometryBase g, ObjectAttributes a) : base(doc, g, a) { }
-        public TextEntity TextGeometry => (TextEntity)Geometry;
     }
 
     /// <summary>A reference to an object of the active document. The geometry it gives is a copy,

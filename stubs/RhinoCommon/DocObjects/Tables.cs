@@ -10,17 +10,15 @@ using Rhino.Geometry;
 
 namespace Rhino.DocObjects.Tables
 {
-    public enum LayerTableEventType { Added = 0, Deleted = 1, Undeleted = 2, Modified = 3, Sorted = 4, Current = 5 }
 
     public class LayerTableEventArgs : EventArgs
     {
-        internal LayerTableEventArgs(RhinoDoc doc, int index, LayerTableEventType type)
+        internal LayerTableEventArgs(RhinoDoc doc, int index)
         {
-            Document = doc; LayerIndex = index; EventType = type;
+            Document = doc; LayerIndex = index;
         }
         public RhinoDoc Document { get; }
         public int LayerIndex { get; }
-        public LayerTableEventType EventType { get; }
     }
 
     public class LayerTable : IEnumerable<Layer>
@@ -53,7 +51,7 @@ namespace Rhino.DocObjects.Tables
             added.SortIndex = _layers.Count;
             added.Doc = _doc;
             _layers.Add(added);
-            RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(_doc, added.Index, LayerTableEventType.Added));
+            RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(_doc, added.Index));
             return added.Index;
         }
         public Layer FindIndex(int index) => index >= 0 && index < _layers.Count ? _layers[index] : null;
@@ -67,8 +65,8 @@ namespace Rhino.DocObjects.Tables
             if (layer == null || layer.Doc != _doc || layer.IsDeleted) return false;
             if (_doc.Objects.FindByLayer(layer).Length > 0 || layer.GetChildren() != null) return false;
             layer.IsDeleted = true;
-            _doc.RecordUndo(() => { layer.IsDeleted = false; RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(_doc, layer.Index, LayerTableEventType.Undeleted)); });
-            RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(_doc, layer.Index, LayerTableEventType.Deleted));
+            _doc.RecordUndo(() => { layer.IsDeleted = false; RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(_doc, layer.Index)); });
+            RhinoDoc.OnLayerTableEvent(new LayerTableEventArgs(_doc, layer.Index));
             return true;
         }
         public bool Delete(int layerIndex, bool quiet) => Delete(FindIndex(layerIndex));
@@ -102,20 +100,14 @@ namespace Rhino.DocObjects.Tables
             RhinoDoc.OnAddRhinoObject(new RhinoObjectEventArgs(obj));
             return obj.Id;
         }
-        public Guid AddCurve(Curve curve) => Add(curve, null);
         public Guid AddCurve(Curve curve, ObjectAttributes attributes) => Add(curve, attributes);
-        public Guid AddLine(Point3d from, Point3d to) => Add(new LineCurve(from, to), null);
         public Guid AddLine(Line line, ObjectAttributes attributes) => Add(new LineCurve(line), attributes);
-        public Guid AddPolyline(IEnumerable<Point3d> points) => Add(new PolylineCurve(points), null);
-        public Guid AddPolyline(IEnumerable<Point3d> points, ObjectAttributes attributes) => Add(new PolylineCurve(points), attributes);
-        public Guid AddPoint(Point3d point) => Add(new Rhino.Geometry.Point(point), null);
         public Guid AddPoint(Point3d point, ObjectAttributes attributes) => Add(new Rhino.Geometry.Point(point), attributes);
         public Guid AddHatch(Hatch hatch) => Add(hatch, null);
         public Guid AddHatch(Hatch hatch, ObjectAttributes attributes) => Add(hatch, attributes);
         public Guid AddText(TextEntity text) => Add(text, null);
         public Guid AddText(TextEntity text, ObjectAttributes attributes) => Add(text, attributes);
 
-        public bool Delete(RhinoObject obj, bool quiet) => Delete(obj, quiet, false);
         public bool Delete(RhinoObject obj, bool quiet, bool ignoreModes)
         {
             _doc.CheckOpen();

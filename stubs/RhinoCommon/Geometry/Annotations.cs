@@ -289,7 +289,6 @@ namespace Rhino.DocObjects
             Strikeout = strikethrough;
         }
         public string EnglishFamilyName { get; }
-        public string FamilyName => EnglishFamilyName;
         public FontWeight Weight { get; }
         public FontStyle Style { get; }
         public bool Underlined { get; }

@@ -10,7 +10,6 @@ namespace Rhino.Geometry
     {
         public bool IsPlanar() => IsPlanar(RhinoMath.ZeroTolerance);
         public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
-        public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.ZeroTolerance);
         /// <summary>The plane through the start point spanned by the direction to the farthest
         /// vertex and the vertex farthest off that line; for a straight curve the plane through
         /// it whose normal is nearest world Z. The normal points up when it can.</summary>
@@ -435,7 +434,6 @@ namespace Rhino.Geometry.Intersect
     public class IntersectionEvent
     {
         public bool IsPoint { get; internal set; }
-        public bool IsOverlap => !IsPoint;
         public Point3d PointA { get; internal set; }
         public Point3d PointA2 { get; internal set; }
         public Point3d PointB { get; internal set; }

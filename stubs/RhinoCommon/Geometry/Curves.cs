@@ -142,9 +142,7 @@ namespace Rhino.Geometry
         }
         internal override Point3d[] Points => _p;
         internal override double[] Parameters => _t;
-        public int PointCount => _p.Length;
         public Point3d Point(int index) => _p[index];
-        public Polyline ToPolyline() => new Polyline(_p);
         public override GeometryBase Duplicate() => new PolylineCurve(_p, _t);
         public override bool Transform(Transform xform)
         {
@@ -152,27 +150,6 @@ namespace Rhino.Geometry
             return true;
         }
         public override string ToString() => "Polyline Curve";
-    }
-
-    /// <summary>Degree 1 NURBS curves only: a polyline with the host's curve type.</summary>
-    public class NurbsCurve : Curve
-    {
-        private Point3d[] _p;
-        private double[] _t;
-        internal NurbsCurve(IEnumerable<Point3d> points)
-        {
-            _p = points.ToArray();
-            _t = Enumerable.Range(0, _p.Length).Select(i => (double)i).ToArray();
-        }
-        internal override Point3d[] Points => _p;
-        internal override double[] Parameters => _t;
-        public override GeometryBase Duplicate() => new NurbsCurve(_p) { _t = (double[])_t.Clone() };
-        public override bool Transform(Transform xform)
-        {
-            _p = _p.Select(p => xform * p).ToArray();
-            return true;
-        }
-        public override string ToString() => "NURBS Curve";
     }
 
     /// <summary>Segments joined end to end; their domains chain into the poly curve's domain.</summary>

@@ -440,7 +440,6 @@ namespace Rhino.Geometry
         public Line(Point3d from, Point3d to) { From = from; To = to; }
         public Point3d From { get; set; }
         public Point3d To { get; set; }
-        public Vector3d Direction => To - From;
         public double Length => From.DistanceTo(To);
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public Point3d PointAt(double t) => From + (To - From) * t;
@@ -464,7 +463,6 @@ namespace Rhino.Geometry
         public bool IsClosed => Count > 2 && this[0] == this[Count - 1];
         public int SegmentCount => Math.Max(0, Count - 1);
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
-        public NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
     }
 
     public struct ComponentIndex
@@ -480,7 +478,6 @@ namespace Rhino.Geometry
     /// <summary>The host's space morphs bend geometry; the plug-in only names the type.</summary>
     public abstract class SpaceMorph
     {
-        public abstract Point3d MorphPoint(Point3d point);
     }
 
     public class MeshingParameters
