@@ -36,14 +36,20 @@ namespace SpacePlanner.Tests
             return pipeline;
         }
 
-        private static T Saved<T>(T goo) where T : IGH_Goo, new()
+        /// <summary>What the writer wrote, saved to XML and opened again.</summary>
+        private static GH_IReader Reopened(Action<GH_IWriter> write)
         {
             var archive = new GH_Archive();
-            goo.Write(archive.CreateTopLevelNode("Item"));
+            write(archive.CreateTopLevelNode("Item"));
             var file = new GH_Archive();
             file.Deserialize_Xml(archive.Serialize_Xml());
+            return file.GetRootNode;
+        }
+
+        private static T Saved<T>(T goo) where T : IGH_Goo, new()
+        {
             var copy = new T();
-            copy.Read(file.GetRootNode);
+            copy.Read(Reopened(w => goo.Write(w)));
             return copy;
         }
 
@@ -123,11 +129,7 @@ namespace SpacePlanner.Tests
                 foreach (var (param, reopened) in new (IGH_Param, IGH_Param)[] { (hatches, new Param_Hatch()), (texts, new Param_TextEntity()) })
                 {
                     param.ExpireSolution(true);
-                    var archive = new GH_Archive();
-                    param.Write(archive.CreateTopLevelNode("Param"));
-                    var file = new GH_Archive();
-                    file.Deserialize_Xml(archive.Serialize_Xml());
-                    reopened.Read(file.GetRootNode);
+                    reopened.Read(Reopened(w => param.Write(w)));
                     reopened.Write(new GH_Archive().CreateTopLevelNode("Param"));
                 }
                 host.Doc.Undo();

@@ -40,6 +40,14 @@ namespace Grasshopper.Kernel
         public List<IGH_Param> Input { get; } = new List<IGH_Param>();
         public List<IGH_Param> Output { get; } = new List<IGH_Param>();
         public event EventHandler<GH_ParamServerEventArgs> ParameterSourcesChanged;
+        /// <summary>Names the parameter, makes the component its owner and adds it to one side.</summary>
+        internal int Register(List<IGH_Param> side, IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
+        {
+            parameter.Name = name; parameter.NickName = nickname; parameter.Description = description; parameter.Access = access;
+            ((IGH_ParamWiring)parameter).Owner = Owner;
+            side.Add(parameter);
+            return side.Count - 1;
+        }
         internal void OnSourcesChanged(IGH_Param param)
         {
             int i = Input.IndexOf(param);
@@ -53,13 +61,8 @@ namespace Grasshopper.Kernel
         internal GH_InputParamManager(GH_Component owner) { _owner = owner; }
         public IGH_Param this[int index] => _owner.Params.Input[index];
 
-        public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
-        {
-            parameter.Name = name; parameter.NickName = nickname; parameter.Description = description; parameter.Access = access;
-            ((IGH_ParamWiring)parameter).Owner = _owner;
-            _owner.Params.Input.Add(parameter);
-            return _owner.Params.Input.Count - 1;
-        }
+        public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access) =>
+            _owner.Params.Register(_owner.Params.Input, parameter, name, nickname, description, access);
         public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) =>
             AddParameter(new Param_Number(), name, nickname, description, access);
         public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default)
@@ -86,13 +89,8 @@ namespace Grasshopper.Kernel
         private readonly GH_Component _owner;
         internal GH_OutputParamManager(GH_Component owner) { _owner = owner; }
         public IGH_Param this[int index] => _owner.Params.Output[index];
-        public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access)
-        {
-            parameter.Name = name; parameter.NickName = nickname; parameter.Description = description; parameter.Access = access;
-            ((IGH_ParamWiring)parameter).Owner = _owner;
-            _owner.Params.Output.Add(parameter);
-            return _owner.Params.Output.Count - 1;
-        }
+        public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access) =>
+            _owner.Params.Register(_owner.Params.Output, parameter, name, nickname, description, access);
     }
 
     public interface IGH_DataAccess

@@ -192,31 +192,14 @@ namespace Rhino.Geometry
         }
         /// <summary>Nested poly curves are flattened on Append, so there is nothing left to do.</summary>
         public bool RemoveNesting() => false;
-        internal override Point3d[] Points
+        internal override Point3d[] Points => Joined(s => s.Points);
+        internal override double[] Parameters => Joined(s => s.Parameters);
+        /// <summary>The segments' values end to end, each shared end taken once.</summary>
+        private T[] Joined<T>(Func<Curve, T[]> of)
         {
-            get
-            {
-                var pts = new List<Point3d>();
-                foreach (var s in _segments)
-                {
-                    var p = s.Points;
-                    pts.AddRange(pts.Count == 0 ? p : p.Skip(1));
-                }
-                return pts.ToArray();
-            }
-        }
-        internal override double[] Parameters
-        {
-            get
-            {
-                var ts = new List<double>();
-                foreach (var s in _segments)
-                {
-                    var t = s.Parameters;
-                    ts.AddRange(ts.Count == 0 ? t : t.Skip(1));
-                }
-                return ts.ToArray();
-            }
+            var all = new List<T>();
+            foreach (var s in _segments) all.AddRange(all.Count == 0 ? of(s) : of(s).Skip(1));
+            return all.ToArray();
         }
         public override GeometryBase Duplicate()
         {
