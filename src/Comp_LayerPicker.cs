@@ -225,7 +225,7 @@ namespace SpacePlanner
         public override bool Write(GH_IO.Serialization.GH_IWriter writer)
         {
             // document state and which layers are selected and which branches are expanded.
-            writer.SetString("Doc Name", _documentName);
+            writer.SetString("Doc Name", _doc.Name ?? "UnNamed");
             // Each layer is stored as "id,checked,expanded", indexed in tree order. The second
             // field holds the checked flag despite the local name.
             GH_IWriter chunk = writer.CreateChunk("Layer Chunk");

@@ -645,7 +645,7 @@ namespace SpacePlanner
         {
             Util.WriteLine("@READ");
             m_referenceId = reader.GetGuid("reference id");
-            // When the referenced object is missing, LoadGeometry clears the reference and leaves
+            // When the referenced object is missing, LoadGeometry keeps the reference and leaves
             // the goo invalid. Read still reports success.
             if (m_referenceId != Guid.Empty)
             {
@@ -697,9 +697,8 @@ namespace SpacePlanner
             txtDimStyle.MaskColor = maskColor;
             txtDimStyle.MaskOffset = maskOffset;
 
-            // The rotation is passed in separately. The stored plane already includes any
-            // rotation, so a nonzero value may be applied twice.
-            m_value = TextEntity.CreateWithRichText(richText, textPlane, txtDimStyle, wrapped, width, rotation);
+            // The stored plane already includes any rotation, so the text is not turned again.
+            m_value = TextEntity.CreateWithRichText(richText, textPlane, txtDimStyle, wrapped, width, 0);
 
             // Mask enabled, bold and italic are per-text settings, not style settings, so they are
             // applied after creation.

@@ -137,6 +137,12 @@ namespace SpacePlanner.Tests
                 host.Doc.SaveAs("copy.3dm");
                 var other = Reopen();
                 Assert.DoesNotContain(other.LayerDataTree, l => l.IsChecked || l.IsExpanded);
+
+                // Written again after the drawing got its name, the ticks come back in it.
+                archive = new GH_Archive();
+                picker.Write(archive.CreateTopLevelNode("Layer Picker"));
+                saved = archive.Serialize_Xml();
+                Assert.True(Row(Reopen(), "Furniture").IsChecked);
             }
         }
 

@@ -181,15 +181,14 @@ namespace SpacePlanner.Tests
                 TextHorizontalAlignment = TextHorizontalAlignment.Right, TextVerticalAlignment = TextVerticalAlignment.Bottom,
                 MaskColorSource = DimensionStyle.MaskType.MaskColor, MaskColor = Color.Yellow, MaskOffset = 0.1 };
             var plane = new Plane(new Point3d(3, 4, 0), new Vector3d(0, 1, 0), new Vector3d(-1, 0, 0));
-            var text = TextEntity.Create("Kitchen\n12 m2", plane, style, false, 0, 0);
+            var text = TextEntity.Create("Kitchen\n12 m2", plane, style, false, 0, 0.5);
             text.MaskEnabled = true;
             text.SetBold(true);
             var copy = Saved(new GH_TextEntity(text)).Value;
 
             Assert.Equal("Kitchen\n12 m2", copy.PlainText);
             Assert.True(copy.IsAllBold());
-            Assert.Equal(plane.Origin, copy.Plane.Origin);
-            Assert.Equal(plane.XAxis, copy.Plane.XAxis);
+            Assert.Equal(text.Plane, copy.Plane);
             Assert.Equal(("Mono", Font.FontWeight.Bold, Font.FontStyle.Italic, true), (copy.Font.EnglishFamilyName, copy.Font.Weight, copy.Font.Style, copy.Font.Underlined));
             Assert.Equal((0.8, 2.0, TextHorizontalAlignment.Right, TextVerticalAlignment.Bottom), (copy.TextHeight, copy.DimensionScale, copy.TextHorizontalAlignment, copy.TextVerticalAlignment));
             Assert.Equal((true, DimensionStyle.MaskType.MaskColor, Color.Yellow.ToArgb(), 0.1), (copy.MaskEnabled, copy.MaskColorSource, copy.MaskColor.ToArgb(), copy.MaskOffset));
