@@ -338,8 +338,8 @@ namespace SpacePlanner
             DA.GetData(4, ref _labelHeight);
 
             if (_previousPlan == Plane.Unset ||
-                _previousLabelHeight == double.NaN
-                 || _previousScheduleHeight == double.NaN)
+                double.IsNaN(_previousLabelHeight)
+                 || double.IsNaN(_previousScheduleHeight))
             {
                 _previousPlan = _basePlane;
                 _previousLabelHeight = _labelHeight;
@@ -360,7 +360,7 @@ namespace SpacePlanner
                 Params.Input[2].AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Input parameter O failed to collect data");
             }
 
-            if (_labelHeight == double.NaN)
+            if (double.IsNaN(_labelHeight))
             {
                 Params.Input[4].AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Input parameter S failed to collect data");
             }
@@ -466,6 +466,8 @@ namespace SpacePlanner
             doc.Groups.Add(CurveIds);
 
             doc.Groups.Add(HatchIds);
+            obj_ids.AddRange(CurveIds);
+            obj_ids.AddRange(HatchIds);
 
             base.BakeGeometry(doc, hatchAtt, obj_ids);
             hatchAtt.Dispose();

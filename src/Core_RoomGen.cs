@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Drawing;
 using Grasshopper;
 using Grasshopper.Kernel.Data;
@@ -865,11 +866,9 @@ namespace SpacePlanner
                             Color roomColor = Color.FromArgb(int.Parse(roomColorValues[0]), int.Parse(roomColorValues[1]), int.Parse(roomColorValues[2]), int.Parse(roomColorValues[3]));
 
                             string[] roomLabelTransValues = dataPtObjs[i].Attributes.GetUserString("LabelTranslationData").Split(',');
-                            // Parsing uses the current culture, the same culture ToString used
-                            // when the value was written. Opening the file under a culture with a
-                            // different decimal separator can make this throw or read the wrong
-                            // value.
-                            Vector3d roomLabelTrans = new Vector3d(double.Parse(roomLabelTransValues[0]), double.Parse(roomLabelTransValues[1]), double.Parse(roomLabelTransValues[2]));
+                            // Parsed with the invariant culture, as CreateDataPoints writes it, so
+                            // a comma decimal separator never splits a number.
+                            Vector3d roomLabelTrans = new Vector3d(double.Parse(roomLabelTransValues[0], CultureInfo.InvariantCulture), double.Parse(roomLabelTransValues[1], CultureInfo.InvariantCulture), double.Parse(roomLabelTransValues[2], CultureInfo.InvariantCulture));
 
                             bool roomLabelVis = bool.Parse(dataPtObjs[i].Attributes.GetUserString("LabelVisData"));
 
@@ -963,7 +962,7 @@ namespace SpacePlanner
                     UI_Attributes.SetUserString("RoomColorData", string.Format("{0},{1},{2},{3}",
                         roomColor.A.ToString(), roomColor.R.ToString(), roomColor.G.ToString(), roomColor.B.ToString()));
                     UI_Attributes.SetUserString("LabelTranslationData", string.Format("{0},{1},{2}",
-                   roomLabelTranslation.X.ToString(), roomLabelTranslation.Y.ToString(), roomLabelTranslation.Z.ToString()));
+                   roomLabelTranslation.X.ToString(CultureInfo.InvariantCulture), roomLabelTranslation.Y.ToString(CultureInfo.InvariantCulture), roomLabelTranslation.Z.ToString(CultureInfo.InvariantCulture)));
                     UI_Attributes.SetUserString("LabelVisData", string.Format("{0}", room.IsLabelVisible.ToString()));
 
                     Doc.Objects.AddPoint(location, UI_Attributes);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 
@@ -43,8 +44,10 @@ namespace SpacePlanner
                 // distances from sExpt.
                 ept = new Point3d(sExpt.X + Math.Sin(angle), sExpt.Y + Math.Cos(angle), sExpt.Z);
                 Line exLine = new Line(sExpt, ept);
-                CurveIntersections intsCount = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance);
-                int intsCase = intsCount.Count;
+                // Events come sorted along the curve; sorted along exLine instead, the first two
+                // bound a stretch inside the outline.
+                IntersectionEvent[] intsCount = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance).OrderBy(x => x.ParameterB).ToArray();
+                int intsCase = intsCount.Length;
 
                 // An odd count means a tangent touch or an overlap, so this angle is skipped.
                 if (intsCase % 2 == 0)

@@ -217,6 +217,8 @@ namespace SpacePlanner
             // be selected apart.
             doc.Groups.Add(hatchGroup);
             doc.Groups.Add(labelGroup);
+            obj_ids.AddRange(hatchGroup);
+            obj_ids.AddRange(labelGroup);
 
             // The attributes are reused for every object and released once after the last add.
             newAttrib.Dispose();

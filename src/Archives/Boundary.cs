@@ -228,8 +228,8 @@ namespace SpacePlanner.Archives
                 }
                 else if (this.IsOutterRegion)//약 180도 넘어갈 떄,
                 {
-                    fromCrv.ExtendByLine(CurveEnd.End, tempCrvs);
-                    toCrv.ExtendByLine(CurveEnd.Start, tempCrvs);
+                    fromCrv = fromCrv.ExtendByLine(CurveEnd.End, tempCrvs) ?? fromCrv;
+                    toCrv = toCrv.ExtendByLine(CurveEnd.Start, tempCrvs) ?? toCrv;
                 }
 
                 if (i == boundaryCrvs.Count - 1)
@@ -285,7 +285,7 @@ namespace SpacePlanner.Archives
                     }
 
                     fromCrv = Curve.CreateFilletCurves(fromCrv, fromCrv.PointAt(from), toCrv, toCrv.PointAt(to), 0,
-                        true, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians)[0];
+                        true, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians)?.FirstOrDefault() ?? fromCrv;
                 }
             }
 

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Globalization;
 using Rhino.Geometry;
 
 namespace SpacePlanner.Archives
@@ -15,8 +16,8 @@ namespace SpacePlanner.Archives
             this.DataRoomName = split[0];
             // Three-argument FromArgb gives full opacity.
             this.DataRoomColor = Color.FromArgb(int.Parse(split[1]), int.Parse(split[2]), int.Parse(split[3]));
-            this.DataRoomOrigin = new Point3d(double.Parse(split[4]), double.Parse(split[5]), double.Parse(split[6]));
-            this.DataLabelOrigin = new Point3d(double.Parse(split[7]), double.Parse(split[8]), double.Parse(split[9]));
+            this.DataRoomOrigin = new Point3d(double.Parse(split[4], CultureInfo.InvariantCulture), double.Parse(split[5], CultureInfo.InvariantCulture), double.Parse(split[6], CultureInfo.InvariantCulture));
+            this.DataLabelOrigin = new Point3d(double.Parse(split[7], CultureInfo.InvariantCulture), double.Parse(split[8], CultureInfo.InvariantCulture), double.Parse(split[9], CultureInfo.InvariantCulture));
             this.RoomAttributeChanged = bool.Parse(split[10]);
             this.LabelOriginChanged = bool.Parse(split[11]);
         }
@@ -63,7 +64,7 @@ namespace SpacePlanner.Archives
         {
             get
             {
-                UserString uString = new UserString("DataLabelOrigin", string.Format("{0},{1},{2}", this.DataLabelOrigin.X, this.DataLabelOrigin.Y, this.DataLabelOrigin.Z));
+                UserString uString = new UserString("DataLabelOrigin", string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", this.DataLabelOrigin.X, this.DataLabelOrigin.Y, this.DataLabelOrigin.Z));
                 return uString;
             }
         }

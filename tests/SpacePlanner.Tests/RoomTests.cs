@@ -77,6 +77,11 @@ namespace SpacePlanner.Tests
                 Assert.Equal(PointContainment.Inside, l.Contains(inner, Plane.WorldXY, 0.001));
                 Assert.Equal(PointContainment.Inside, l.Contains(PolylinePole.FindLablePointFromRegionCurves(host.Doc, new Curve[] { l }), Plane.WorldXY, 0.001));
                 Assert.Equal(Point3d.Unset, FindInnerPoint.FromRegionCurves(new Curve[] { new LineCurve(new Point3d(0, 0, 0), new Point3d(1, 1, 0)) }, Plane.WorldXY, props));
+                // A C whose notch holds the box centre, started on the top arm: the first two
+                // crossings along the curve are the top and bottom edges, across the notch.
+                var c = new PolylineCurve(new[] { new Point3d(10, 6, 0), new Point3d(10, 10, 0), new Point3d(0, 10, 0), new Point3d(0, 0, 0), new Point3d(10, 0, 0),
+                    new Point3d(10, 4, 0), new Point3d(3, 4, 0), new Point3d(3, 6, 0), new Point3d(10, 6, 0) });
+                Assert.Equal(PointContainment.Inside, c.Contains(FindInnerPoint.FromClosedCurve(c, Plane.WorldXY, props), Plane.WorldXY, 0.001));
             }
         }
 
