@@ -348,6 +348,7 @@ namespace SpacePlanner
                             _mouseMode == UIMode.RefreshButton
                         );
                     }
+                    format.Dispose();
 
                     _uiScrollGripBounds = Renders.RenderScrollBar(
                         canvas,

@@ -118,9 +118,9 @@ namespace SpacePlanner
             {
                 for (int i = 0; i < m_data.Branches[p].Count; i++)
                 {
-                    // A null entry ends the whole scan, so layers after it are not tracked or
+                    // A null entry is skipped; the layers after it are still tracked and
                     // checked.
-                    if (m_data.Branches[p][i] == null) return;
+                    if (m_data.Branches[p][i] == null) continue;
                     try
                     {
                         if (m_data.Branches[p][i].IsValid)

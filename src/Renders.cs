@@ -235,6 +235,7 @@ namespace SpacePlanner
             Pen pen1 = new Pen(color, 1f);
             pen1.LineJoin = LineJoin.Round;
             graphics.DrawPolygon(pen1, points);
+            pen1.Dispose();
         }
         /// <summary>
         /// Alpha scales from 0 to 150 with ZoomFadeLow. Fade 255 gives 150 and fade 8 gives 5
