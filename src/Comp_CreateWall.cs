@@ -128,8 +128,10 @@ namespace SpacePlanner
             PerformanceAnalyzer.Analyze("@--CreateWall_original", () => {
                 Walls = WallCore.CreateWallsFromLayers(_layerTree, _wallThicknessTree, _wallOffsetTree, DocProperty);
                 WallCore.ComputeWallJoints(Walls, DocProperty);
+                _bBox = BoundingBox.Empty;
                 foreach (var wall in Walls) {
                     wall.ComputeWallBound();
+                    _bBox.Union(wall.Boundingbox);
                 }
             });
 

@@ -251,22 +251,23 @@ namespace SpacePlanner
 
         /// <summary>
         /// Same as ComputeWallJoints, but new walls are joined against both the new walls and the
-        /// connectingWalls list. The ids stored in the RTree overlap between the two lists, and
-        /// SearchAllJoints looks them up only in connectingWalls.
+        /// connectingWalls list. The RTree ids are positions in allWalls, connectingWalls first,
+        /// and SearchAllJoints looks them up there.
         /// </summary>
         public bool ComputeNewWallJoints(List<GH_Wall> newWalls, List<GH_Wall> connectingWalls, DocProperty docProperty)
         {
             var testRTree = new RTree();
+            List<GH_Wall> allWalls = connectingWalls.Concat(newWalls).ToList();
 
             for (int i = 0; i < connectingWalls.Count; i++)
             {
                 // Zero-thickness walls have no offset edges to trim and are left out of the tree;
-                // the tree id is the list index.
+                // the tree id is the index in allWalls.
                 if (!connectingWalls[i].ZeroThickness) testRTree.Insert(connectingWalls[i].Boundingbox, i);
             }
             for (int i = 0; i < newWalls.Count; i++)
             {
-                if (!newWalls[i].ZeroThickness) testRTree.Insert(newWalls[i].Boundingbox, i);
+                if (!newWalls[i].ZeroThickness) testRTree.Insert(newWalls[i].Boundingbox, connectingWalls.Count + i);
             }
 
             foreach (GH_Wall currentWall in newWalls)
@@ -315,7 +316,7 @@ namespace SpacePlanner
                         #region //When current Wall has only one side joint
                         if (!currentWall.StartCapResolved[0] || !currentWall.StartCapResolved[1])
                         {
-                            SearchAllJoints(currentWall, currentCrvEnd, testRTree, connectingWalls, docProperty);
+                            SearchAllJoints(currentWall, currentCrvEnd, testRTree, allWalls, docProperty);
                         }
                         #endregion
 
@@ -323,7 +324,7 @@ namespace SpacePlanner
                         #region //When current Wall has only one side joint
                         if (!currentWall.EndCapResolved[0] || !currentWall.EndCapResolved[1])
                         {
-                            SearchAllJoints(currentWall, currentCrvEnd, testRTree, connectingWalls, docProperty);
+                            SearchAllJoints(currentWall, currentCrvEnd, testRTree, allWalls, docProperty);
                         }
                         #endregion
 

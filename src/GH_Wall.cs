@@ -528,8 +528,8 @@ namespace SpacePlanner
             int currentIndex = pCrv.SegmentIndex(parameter);
 
             //given the index of the segment, what the type of the segment should be
-            Curve seg = pCrv.SegmentCurve(currentIndex);
-            // The segment is taken before disposing the duplicate and only typed afterwards.
+            Curve seg = pCrv.SegmentCurve(currentIndex).DuplicateCurve();
+            // The segment is copied, so it can still be typed after the duplicate is disposed.
             pCrv.Dispose();
             return GetCurveType(seg);
         }

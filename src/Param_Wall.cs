@@ -36,7 +36,7 @@ namespace SpacePlanner
         }
         public BoundingBox ClippingBox
         {
-            get { return BoundingBox.Unset;}
+            get { return Preview_ComputeClippingBox(); }
         }
         public bool IsBakeCapable
         {
@@ -62,7 +62,7 @@ namespace SpacePlanner
         {
             foreach (GH_Wall dataPoint in m_data)
             {
-                if (dataPoint.IsValid && dataPoint.WallBound != null)
+                if (dataPoint != null && dataPoint.IsValid && dataPoint.WallBound != null)
                 {
                     args.Display.DrawCurve(dataPoint.WallBound, Color.DeepPink);
                 }
@@ -76,7 +76,7 @@ namespace SpacePlanner
         {
             foreach (GH_Wall dataPoint in m_data)
             {
-                if (dataPoint.IsValid && dataPoint.WallBound != null)
+                if (dataPoint != null && dataPoint.IsValid && dataPoint.WallBound != null)
                 {
                     args.Display.DrawCurve(dataPoint.WallBound, Color.DeepPink);
                 }

@@ -68,10 +68,34 @@ namespace SpacePlanner.Tests
                 var pipeline = new DisplayPipeline();
                 ((IGH_PreviewObject)creator.Params.Output[0]).DrawViewportWires(new GH_PreviewArgs(host.Doc, host.Doc.Views.ActiveView.MainViewport, pipeline));
                 Assert.Equal(6, pipeline.Records.Count(r => r.Kind == "Curve" && r.Color == Color.DeepPink));
+                // A null item is passed over in both preview passes.
+                var loose = host.Place(new Param_Wall(), 0, 600);
+                loose.SetPersistentData(walls[0], null);
+                loose.ExpireSolution(true);
+                Assert.Equal(2, ReferencedParamTests.Preview(host, loose).Records.Count(r => r.Color == Color.DeepPink));
 
                 host.Curve(layer, 0, 30, 10, 30);
                 host.Doc.EndCommand("Line");
                 Assert.Equal(7, Output(creator).Count);
+            }
+        }
+
+        [Fact]
+        public void NewWallsJoinExistingWallsAndEachOther()
+        {
+            using (var host = new Host())
+            {
+                var layer = host.Layer("Walls");
+                var props = new DocProperty(host.Doc);
+                var core = new Core_CreateWall(host.Doc);
+                GH_Wall Wall(int index, params double[] xy) => core.CreateWallFromCrvObj(index, host.Doc.Objects.FindId(host.Curve(layer, xy)), 1, 0, props).Single();
+                var existing = Wall(0, 0, 0, 10, 0);
+                var added = new List<GH_Wall> { Wall(1, 10, 0, 10, 10), Wall(2, 10, 10, 0, 10) };
+
+                core.ComputeNewWallJoints(added, new List<GH_Wall> { existing }, props);
+                foreach (var w in added.Append(existing)) w.ComputeWallBound();
+                Assert.True(Has(existing.WallBound, 10.5, -0.5) && Has(added[0].WallBound, 10.5, -0.5));
+                Assert.True(Has(added[0].WallBound, 10.5, 10.5) && Has(added[1].WallBound, 10.5, 10.5));
             }
         }
 
