@@ -117,6 +117,7 @@ namespace SpacePlanner
             set
             {
                 this.m_value = value;
+                this.m_bBox = BoundingBox.Empty;
             }
         }
         public Color HatchColor
@@ -203,8 +204,7 @@ namespace SpacePlanner
             return null;
         }
         /// <summary>
-        /// The cache is filled only once and is never cleared here, so it keeps the old box after
-        /// Transform or after the Value setter is used.
+        /// The cache is filled on the first read after Transform or the Value setter clears it.
         /// </summary>
         public override BoundingBox Boundingbox
         {
@@ -298,6 +298,7 @@ namespace SpacePlanner
             {
                 // Changes the hatch in place and returns this same instance, not a copy.
                 this.m_value.Transform(xform);
+                this.m_bBox = BoundingBox.Empty;
                 Util.WriteLine("@Transformed");
             }
             return this;
@@ -324,12 +325,15 @@ namespace SpacePlanner
             if (this.IsValid)
             {
                 // Works on a copy of the given attributes so the caller's object is not changed.
-                // The object colour is forced to HatchColor, and plot colour follows the display
-                // colour.
+                // With the override set, the object colour is HatchColor and plot colour follows
+                // the display colour; otherwise the attributes keep their own colour.
                 ObjectAttributes objectAttributes = att.Duplicate();
-                objectAttributes.ColorSource = ObjectColorSource.ColorFromObject;
-                objectAttributes.ObjectColor = this.m_hatchColor;
-                objectAttributes.PlotColorSource = ObjectPlotColorSource.PlotColorFromDisplay;
+                if (this.m_colorOverwritted)
+                {
+                    objectAttributes.ColorSource = ObjectColorSource.ColorFromObject;
+                    objectAttributes.ObjectColor = this.m_hatchColor;
+                    objectAttributes.PlotColorSource = ObjectPlotColorSource.PlotColorFromDisplay;
+                }
                 obj_guid = doc.Objects.AddHatch(this.m_value, objectAttributes);
                 return true;
             }
@@ -383,8 +387,8 @@ namespace SpacePlanner
             Util.WriteLine("@WRITE");
             writer.SetGuid("reference id", m_referenceId);
             // The local branch needs a non-null hatch, because GetCurves and PatternIndex both
-            // read it.
-            if (!this.IsReferencedGeometry)
+            // read it; an empty goo stores only the id.
+            if (!this.IsReferencedGeometry && this.IsValid)
             {
                 GetCurves();
                 writer.SetInt32("curve count", this.m_ghBoundCurves.Count);
@@ -409,7 +413,7 @@ namespace SpacePlanner
                 RhinoDoc doc = RhinoDoc.ActiveDoc;
                 this.LoadGeometry(doc);
             }
-            else
+            else if (reader.ItemExists("curve count"))
             {
                 //deserialize
                 List<Curve> boundaryCurves = new List<Curve>();

@@ -183,8 +183,8 @@ namespace SpacePlanner
                 RM_Label.UpdateBoundingBox();
             }
             //update hatch color and text color
-            RM_Hatch.HatchColor = _roomAttribute.AttributeColor;
-            RM_Label.TextColor = _roomAttribute.LabelColor;
+            RM_Hatch.OverwriteColor(true, _roomAttribute.AttributeColor, RM_Hatch.BoundColor);
+            RM_Label.OverwriteColor(true, _roomAttribute.LabelColor);
 
             return true;
         }
@@ -305,8 +305,8 @@ namespace SpacePlanner
             RM_Hatch = new GH_Hatch(_hatch);
 
             //Set following actions according to current private data members
-            RM_Label.TextColor = _roomAttribute.LabelColor;
-            RM_Hatch.HatchColor = _roomAttribute.AttributeColor;
+            RM_Label.OverwriteColor(true, _roomAttribute.LabelColor);
+            RM_Hatch.OverwriteColor(true, _roomAttribute.AttributeColor, RM_Hatch.BoundColor);
             IsLabelVisible = true;
         }
 

@@ -36,13 +36,13 @@ namespace SpacePlanner
         DimensionStyle m_dimStyle;
         Guid m_referenceId;
         /// <summary>
-        /// The bounding box is cached rather than recomputed. Transform moves only its two corners,
-        /// so after rotation it can differ from the text's true extents.
+        /// The bounding box is cached rather than recomputed. ComputeTransform and Transform
+        /// refresh it from the text.
         /// </summary>
         BoundingBox m_bBox { get; set; }
         /// <summary>
-        /// Text transform at the current dimension scale. The constructors, LoadGeometry, Duplicate
-        /// and every successful CastFrom branch set it.
+        /// Text transform at the current dimension scale. The constructors, LoadGeometry, Duplicate,
+        /// Read and every successful CastFrom branch set it.
         /// </summary>
         Transform m_testXform;
         #endregion
@@ -160,8 +160,6 @@ namespace SpacePlanner
                 m_value.ClearPropertyOverrides();
                 m_value.ParentDimensionStyle = m_dimStyle;
                 m_referenceId = objRef.ObjectId;
-                // The box is computed here because only this constructor and the TextEntity-based
-                // constructors fill it. LoadGeometry leaves the old box in place.
                 m_bBox = m_value.GetBoundingBox(false);
                 ComputeTransform();
             }
@@ -218,8 +216,8 @@ namespace SpacePlanner
 
         #region helper methods
         /// <summary>
-        /// The color is only stored here. It takes effect in BakeGeometry, which always applies
-        /// TextColor whatever the overwrite flag says.
+        /// The color is only stored here. It takes effect in BakeGeometry while the overwrite flag
+        /// is set.
         /// </summary>
         public void OverwriteColor(bool overwrite, System.Drawing.Color textColor)
         {
@@ -258,15 +256,15 @@ namespace SpacePlanner
         }
         public override IGH_Goo Duplicate()
         {
-            // For referenced geometry this instance is refreshed from the document as well. Both
-            // this goo and the returned one then hold the same TextEntity instance.
+            // For referenced geometry this instance is refreshed from the document as well, with
+            // its own copy of the text, so the two goos never share one TextEntity.
             if (m_referenceId != Guid.Empty)
             {
                 ObjRef objRef = new ObjRef(m_referenceId);
                 GH_TextEntity duplicate = new GH_TextEntity(objRef);
                 if (duplicate.IsValid)
                 {
-                    m_value = duplicate.Value;
+                    m_value = new GH_TextEntity(objRef).Value;
                     m_dimStyle = m_value.DimensionStyle;
                     m_referenceId = objRef.ObjectId;
                     ComputeTransform();
@@ -298,22 +296,17 @@ namespace SpacePlanner
             // This reads m_value without a null check. The constructors reach it even when the
             // text is null.
             m_testXform = m_value.GetTextTransform(m_value.DimensionScale, m_value.DimensionStyle);
+            UpdateBoundingBox();
         }
         public override IGH_GeometricGoo Transform(Transform xform)
         {
             if (m_value != null)
             {
                 m_value.Transform(xform);
-                // Only the two corners are transformed. Under rotation the new box is the
-                // axis-aligned box of those two points, not of the rotated text.
-                Point3d min = new Point3d(m_bBox.Min);
-                Point3d max = new Point3d(m_bBox.Max);
-                min.Transform(xform);
-                max.Transform(xform);
-                
-                BoundingBox bb = new BoundingBox(min, max);
-                
-                m_bBox = bb;
+                // The box is taken again from the moved text, and a moved text no longer stands
+                // for the document object it was read from.
+                UpdateBoundingBox();
+                m_referenceId = Guid.Empty;
             }
             return this;
         }
@@ -579,12 +572,14 @@ namespace SpacePlanner
                 m_value.SetBold(txtBold);
                 m_value.SetItalic(txtItalic);
 
-                // Color is always taken from TextColor, even when ColorOverwritted is false. With
-                // no call to OverwriteColor that is the default color, which is black with zero
-                // alpha.
-                att.ColorSource = ObjectColorSource.ColorFromObject;
-                att.ObjectColor = TextColor;
-                att.PlotColorSource = ObjectPlotColorSource.PlotColorFromObject;
+                // TextColor is applied only when OverwriteColor set the flag; otherwise the
+                // attributes keep their own colour.
+                if (ColorOverwritted)
+                {
+                    att.ColorSource = ObjectColorSource.ColorFromObject;
+                    att.ObjectColor = TextColor;
+                    att.PlotColorSource = ObjectPlotColorSource.PlotColorFromObject;
+                }
                 obj_guid = doc.Objects.AddText(m_value, att);
                 return true;
             }
@@ -603,9 +598,9 @@ namespace SpacePlanner
             Util.WriteLine("@ height: {0}, scale: {1}", m_value?.TextHeight, m_value?.DimensionScale);
             writer.SetGuid("reference id", m_referenceId);
 
-            // Referenced text stores only its id. On read, the text is fetched again from the
-            // active document.
-            if (!IsReferencedGeometry)
+            // Referenced text stores only its id, and an empty goo nothing more. On read, the text
+            // is fetched again from the active document.
+            if (!IsReferencedGeometry && IsValid)
             {
                 writer.SetString("rich text", m_value.RichText);
 
@@ -653,6 +648,7 @@ namespace SpacePlanner
                 LoadGeometry(doc);
                 return true;
             }
+            if (!reader.ItemExists("rich text")) return true;
 
             string richText = reader.GetString("rich text");
             GH_IO.Types.GH_Plane gh_plane = reader.GetPlane("text plane");
@@ -706,6 +702,7 @@ namespace SpacePlanner
             m_value.SetBold(txtBold);
             m_value.SetItalic(txtItalic);
             m_dimStyle = txtDimStyle;
+            ComputeTransform();
 
             return true;
         }

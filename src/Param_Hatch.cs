@@ -187,7 +187,7 @@ namespace SpacePlanner
                 Guid obj_guid;
                 // Only valid items that bake successfully add an id, so obj_ids can end up shorter
                 // than the data.
-                if (goo.IsValid && goo.BakeGeometry(doc, att, out obj_guid))
+                if (goo != null && goo.IsValid && goo.BakeGeometry(doc, att, out obj_guid))
                 {
                     obj_ids.Add(obj_guid);
                 }

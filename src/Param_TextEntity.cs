@@ -176,7 +176,7 @@ namespace SpacePlanner
             {
                 Guid obj_guid;
                 // Only valid items that bake successfully add an id to obj_ids.
-                if (goo.IsValid && goo.BakeGeometry(doc, att, out obj_guid))
+                if (goo != null && goo.IsValid && goo.BakeGeometry(doc, att, out obj_guid))
                 {
                     obj_ids.Add(obj_guid);
                 }

@@ -77,6 +77,9 @@ namespace SpacePlanner.Tests
                 Data(param).Single().OverwriteColor(true, Color.Orange, Color.Orange);
                 Assert.Equal(Color.Orange, Outline());
 
+                // A null entry (such as data that did not cast) is passed over in the bake.
+                param.SetPersistentData(Data(param).Single(), null);
+                param.ExpireSolution(true);
                 var baked = new System.Collections.Generic.List<Guid>();
                 param.BakeGeometry(host.Doc, baked);
                 var copy = host.Doc.Objects.FindId(baked.Single());
@@ -85,8 +88,8 @@ namespace SpacePlanner.Tests
 
                 host.Doc.Objects.Delete(first, true);
                 param.ExpireSolution(true);
-                Assert.False(Data(param).Single().IsValid);
-                Assert.NotEmpty(param.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+                Assert.False(Data(param).First().IsValid);
+                Assert.Equal(2, param.RuntimeMessages(GH_RuntimeMessageLevel.Warning).Count);
             }
         }
 
@@ -100,6 +103,7 @@ namespace SpacePlanner.Tests
                 Assert.Equal(96, AreaMassProperties.Compute(copy).Area, 9);
                 Assert.Single(copy.Get3dCurves(false));
                 Assert.Equal((2, 0.5, 3.0), (copy.PatternIndex, copy.PatternRotation, copy.PatternScale));
+                Assert.False(Saved(new GH_Hatch()).IsValid);
 
                 var id = host.Doc.Objects.AddHatch(Hatch.Create(new[] { Square(0, 0, 4) }, 0, 0, 1)[0]);
                 var referenced = new GH_Hatch(new ObjRef(id));
@@ -160,12 +164,26 @@ namespace SpacePlanner.Tests
                 ClickMenu(param, "Set one 3d Text");
                 Assert.Equal(first, Data(param).Single().ReferenceID);
 
+                // A duplicate moves on its own; a reference read back gets the text's box.
+                var moved = (GH_TextEntity)Data(param).Single().Duplicate();
+                moved.TranslateOrigin(new Vector3d(0, 5, 0));
+                Assert.Equal(Point3d.Origin, Data(param).Single().Value.Plane.Origin);
+                Assert.Equal(Data(param).Single().Boundingbox.Max, Saved(Data(param).Single()).Boundingbox.Max);
+
+                // Without an override the bake keeps the attributes' colour.
+                var baked = new System.Collections.Generic.List<Guid>();
+                param.BakeGeometry(host.Doc, baked);
+                Assert.Equal(ObjectColorSource.ColorFromLayer, host.Doc.Objects.FindId(baked.Single()).Attributes.ColorSource);
+
                 Assert.Equal(Color.FromArgb(150, 0, 0), Preview(host, param).Records.First(r => r.Kind == "Text").Color);
                 Data(param).Single().OverwriteColor(true, Color.Teal);
                 Assert.Equal(Color.Teal, Preview(host, param).Records.First(r => r.Kind == "Text").Color);
 
-                var baked = new System.Collections.Generic.List<Guid>();
+                param.SetPersistentData(Data(param).Single(), null);
+                param.ExpireSolution(true);
+                baked.Clear();
                 param.BakeGeometry(host.Doc, baked);
+                Assert.Equal(Color.Teal, host.Doc.Objects.FindId(baked.Single()).Attributes.ObjectColor);
                 var copy = (TextEntity)host.Doc.Objects.FindId(baked.Single()).Geometry;
                 Assert.Equal(("Lobby", 2.5, "Serif", TextHorizontalAlignment.Center, true),
                     (copy.PlainText, copy.TextHeight, copy.Font.EnglishFamilyName, copy.TextHorizontalAlignment, copy.MaskEnabled));
@@ -184,7 +202,11 @@ namespace SpacePlanner.Tests
             var text = TextEntity.Create("Kitchen\n12 m2", plane, style, false, 0, 0.5);
             text.MaskEnabled = true;
             text.SetBold(true);
-            var copy = Saved(new GH_TextEntity(text)).Value;
+            var goo = new GH_TextEntity(text);
+            var saved = Saved(goo);
+            var copy = saved.Value;
+            Assert.Equal((goo.Boundingbox.Min, goo.Boundingbox.Max), (saved.Boundingbox.Min, saved.Boundingbox.Max));
+            Assert.False(Saved(new GH_TextEntity()).IsValid);
 
             Assert.Equal("Kitchen\n12 m2", copy.PlainText);
             Assert.True(copy.IsAllBold());
@@ -200,6 +222,7 @@ namespace SpacePlanner.Tests
             var fromPoint = new GH_TextEntity();
             Assert.True(fromPoint.CastFrom(new GH_Point(new Point3d(1, 2, 3))));
             Assert.Equal(("1,2,3", new Point3d(1, 2, 3)), (fromPoint.Value.PlainText, fromPoint.Value.Plane.Origin));
+            Assert.True(fromPoint.ClippingBox.Contains(new Point3d(1, 2, 3)));
 
             var fromPlane = new GH_TextEntity();
             Assert.True(fromPlane.CastFrom(new GH_Plane(new Plane(new Point3d(5, 0, 0), Vector3d.XAxis))));
