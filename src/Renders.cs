@@ -23,13 +23,13 @@ namespace SpacePlanner
         GH_Canvas canvas, Graphics graphics,
           RectangleF bounds, CheckFlag checkBoxFlag)
         {
-            SolidBrush system_color_control_text = new SolidBrush(Color.White);
-            graphics.FillRectangle(system_color_control_text, bounds);
+            SolidBrush boxBrush = new SolidBrush(Color.White);
+            graphics.FillRectangle(boxBrush, bounds);
             GH_GraphicsUtil.ShadowRectangle(graphics, GH_Convert.ToRectangle(bounds), 5, 50);
-            Pen controlDarkDark10 = new Pen(Color.Black);
-            graphics.DrawRectangle(controlDarkDark10, GH_Convert.ToRectangle(bounds));
-            controlDarkDark10.Dispose();
-            system_color_control_text.Dispose();
+            Pen outlinePen = new Pen(Color.Black);
+            graphics.DrawRectangle(outlinePen, GH_Convert.ToRectangle(bounds));
+            outlinePen.Dispose();
+            boxBrush.Dispose();
 
             switch (checkBoxFlag)
             {
@@ -49,14 +49,14 @@ namespace SpacePlanner
         {
             // The centre is rounded to whole pixels, so the 10x10 square lands on the pixel grid.
             // For example, X=10 and Width=20 give a centre of 20 and a square from 15 to 25.
-            int num1 = System.Convert.ToInt32((bounds.X + 0.5f * bounds.Width));
-            int num2 = System.Convert.ToInt32((bounds.Y + 0.5f * bounds.Height));
+            int centerX = System.Convert.ToInt32(bounds.X + 0.5f * bounds.Width);
+            int centerY = System.Convert.ToInt32(bounds.Y + 0.5f * bounds.Height);
             PointF[] points = new PointF[4]
             {
-          new PointF((num1 - 5), (num2 - 5)),
-          new PointF((num1 - 5), (num2 + 5)),
-          new PointF((num1 + 5), (num2 + 5)),
-          new PointF((num1 + 5), (num2 - 5))
+          new PointF((centerX - 5), (centerY - 5)),
+          new PointF((centerX - 5), (centerY + 5)),
+          new PointF((centerX + 5), (centerY + 5)),
+          new PointF((centerX + 5), (centerY - 5))
             };
             Renders.RenderPolyline(canvas, graphics, points, color);
         }
@@ -67,16 +67,16 @@ namespace SpacePlanner
           GH_Canvas canvas, Graphics graphics,
           RectangleF bounds, Color color)
         {
-            int num1 = System.Convert.ToInt32((bounds.X + 0.5f * bounds.Width));
-            int num2 = System.Convert.ToInt32((bounds.Y + 0.5f * bounds.Height));
+            int centerX = System.Convert.ToInt32(bounds.X + 0.5f * bounds.Width);
+            int centerY = System.Convert.ToInt32(bounds.Y + 0.5f * bounds.Height);
             PointF[] points = new PointF[6]
             {
-          new PointF(num1 - 6.8384557f, num2 - 0.5589704f),
-          new PointF(num1 + 0.0f, num2 + 4f),
-          new PointF(num1 + 6.8384557f, num2 - 0.5589704f),
-          new PointF(num1 + 4.992302f, num2 - 3.3282013f),
-          new PointF(num1 + 0.0f, num2 + 0.0f),
-          new PointF(num1 - 4.992302f, num2 - 3.3282013f)
+          new PointF(centerX - 6.8384557f, centerY - 0.5589704f),
+          new PointF(centerX + 0.0f, centerY + 4f),
+          new PointF(centerX + 6.8384557f, centerY - 0.5589704f),
+          new PointF(centerX + 4.992302f, centerY - 3.3282013f),
+          new PointF(centerX + 0.0f, centerY + 0.0f),
+          new PointF(centerX - 4.992302f, centerY - 3.3282013f)
             };
             Renders.RenderPolyline(canvas, graphics, points, color);
         }
@@ -88,16 +88,16 @@ namespace SpacePlanner
           GH_Canvas canvas, Graphics graphics,
           RectangleF bounds, Color color)
         {
-            int num1 = System.Convert.ToInt32((bounds.X + 0.5f * bounds.Width));
-            int num2 = System.Convert.ToInt32((bounds.Y + 0.5f * bounds.Height));
+            int centerX = System.Convert.ToInt32(bounds.X + 0.5f * bounds.Width);
+            int centerY = System.Convert.ToInt32(bounds.Y + 0.5f * bounds.Height);
             PointF[] points = new PointF[6]
             {
-          new PointF(num1 - 0.5589704f, num2 + 6.8384557f),
-          new PointF(num1 + 4f, num2 + 0.0f),
-          new PointF(num1 - 0.5589704f, num2 - 6.8384557f),
-          new PointF(num1 - 3.3282013f, num2 - 4.992302f),
-          new PointF(num1 + 0.0f, num2 + 0.0f),
-          new PointF(num1 - 3.3282013f, num2 + 4.992302f)
+          new PointF(centerX - 0.5589704f, centerY + 6.8384557f),
+          new PointF(centerX + 4f, centerY + 0.0f),
+          new PointF(centerX - 0.5589704f, centerY - 6.8384557f),
+          new PointF(centerX - 3.3282013f, centerY - 4.992302f),
+          new PointF(centerX + 0.0f, centerY + 0.0f),
+          new PointF(centerX - 3.3282013f, centerY + 4.992302f)
             };
             Renders.RenderPolyline(canvas, graphics, points, color);
         }
@@ -106,18 +106,18 @@ namespace SpacePlanner
           GH_Canvas canvas, Graphics graphics,
           RectangleF bounds, Color color)
         {
-            // The tick spans -6.5 to +9.5 around num1. Moving num1 2px left makes that span -8.5
+            // The tick spans -6.5 to +9.5 around tickX. Moving tickX 2px left makes that span -8.5
             // to +7.5 around the true centre.
-            int num1 = System.Convert.ToInt32((bounds.X + 0.5f * bounds.Width)) - 2;
-            int num2 = System.Convert.ToInt32((bounds.Y + 0.5f * bounds.Height));
+            int tickX = System.Convert.ToInt32(bounds.X + 0.5f * bounds.Width) - 2;
+            int centerY = System.Convert.ToInt32(bounds.Y + 0.5f * bounds.Height);
             PointF[] points = new PointF[6]
             {
-          new PointF((num1), (num2)),
-          new PointF((num1 - 3.5f), (num2 - 3.5f)),
-          new PointF((num1 - 6.5f), (num2 - 0.5f)),
-          new PointF((num1), (num2 + 6f)),
-          new PointF((num1 + 9.5f), (num2 - 3.5f)),
-          new PointF((num1 + 6.5f), (num2 - 6.5f))
+          new PointF((tickX), (centerY)),
+          new PointF((tickX - 3.5f), (centerY - 3.5f)),
+          new PointF((tickX - 6.5f), (centerY - 0.5f)),
+          new PointF((tickX), (centerY + 6f)),
+          new PointF((tickX + 9.5f), (centerY - 3.5f)),
+          new PointF((tickX + 6.5f), (centerY - 6.5f))
             };
             Renders.RenderPolyline(canvas, graphics, points, color);
         }
@@ -174,13 +174,13 @@ namespace SpacePlanner
             ghCapsule.RenderEngine.RenderGrips(graphics);
             ghCapsule.Render(graphics, false, locked, false);
             ghCapsule.Dispose();
-            int num1 = System.Convert.ToInt32((bounds.X + 0.5f * bounds.Width));
-            int num2 = System.Convert.ToInt32((bounds.Y + 0.5f * bounds.Height + 1));
-            Rectangle rec = new Rectangle(num1 - 7, num2 - 7, 14, 14);
-            SolidBrush system_color_control_text = new SolidBrush(Color.White);
+            int centerX = System.Convert.ToInt32(bounds.X + 0.5f * bounds.Width);
+            int centerY = System.Convert.ToInt32(bounds.Y + 0.5f * bounds.Height + 1);
+            Rectangle rec = new Rectangle(centerX - 7, centerY - 7, 14, 14);
+            SolidBrush iconBrush = new SolidBrush(Color.White);
             GraphicsPath refreshButtonShape = Renders.RefreshButtonShape(rec);
-            graphics.FillPath(system_color_control_text, refreshButtonShape);
-            system_color_control_text.Dispose();
+            graphics.FillPath(iconBrush, refreshButtonShape);
+            iconBrush.Dispose();
             refreshButtonShape.Dispose();
         }
         /// <summary>
@@ -192,50 +192,49 @@ namespace SpacePlanner
           GH_Canvas canvas, Graphics graphics,
           PointF[] points, Color color)
         {
-            int num1 = GH_Canvas.ZoomFadeMedium;
-            float x = points[0].X;
-            float num2 = x;
-            float y = points[0].Y;
-            float num3 = y;
-            int num4 = points.Length - 1;
-            for (int index = 1; index <= num4; ++index)
+            int fade = GH_Canvas.ZoomFadeMedium;
+            float minX = points[0].X;
+            float maxX = minX;
+            float minY = points[0].Y;
+            float maxY = minY;
+            for (int index = 1; index < points.Length; ++index)
             {
-                x = System.Math.Min(x, points[index].X);
-                num2 = System.Math.Max(num2, points[index].X);
-                y = System.Math.Min(y, points[index].Y);
-                num3 = System.Math.Max(num3, points[index].Y);
+                minX = System.Math.Min(minX, points[index].X);
+                maxX = System.Math.Max(maxX, points[index].X);
+                minY = System.Math.Min(minY, points[index].Y);
+                maxY = System.Math.Max(maxY, points[index].Y);
             }
-            RectangleF rect1 = RectangleF.FromLTRB(x, y, num2, num3);
+            RectangleF gradientBounds = RectangleF.FromLTRB(minX, minY, maxX, maxY);
             // Inflating by 1px keeps the gradient rectangle from having zero size when the points
             // are flat, which the brush constructor would reject.
-            rect1.Inflate(1f, 1f);
-            LinearGradientBrush linearGradientBrush1 = new LinearGradientBrush(rect1, color, GH_GraphicsUtil.OffsetColour(color, 50), LinearGradientMode.Vertical);
+            gradientBounds.Inflate(1f, 1f);
+            LinearGradientBrush fillBrush = new LinearGradientBrush(gradientBounds, color, GH_GraphicsUtil.OffsetColour(color, 50), LinearGradientMode.Vertical);
             // Edge pixels that fall outside the rectangle mirror the gradient instead of
             // restarting it.
-            linearGradientBrush1.WrapMode = WrapMode.TileFlipXY;
-            graphics.FillPolygon(linearGradientBrush1, points);
-            linearGradientBrush1.Dispose();
-            if (num1 > 0)
+            fillBrush.WrapMode = WrapMode.TileFlipXY;
+            graphics.FillPolygon(fillBrush, points);
+            fillBrush.Dispose();
+            if (fade > 0)
             {
                 // The highlight alpha is half the fade. Fade 255 gives 127.5, which
                 // Convert.ToInt32 rounds to 128.
-                Color color1 = Color.FromArgb(System.Convert.ToInt32(0.5 * (double)num1), Color.White);
-                Color color2 = Color.FromArgb(0, Color.White);
-                LinearGradientBrush linearGradientBrush2 = new LinearGradientBrush(rect1, color1, color2, LinearGradientMode.Vertical);
-                linearGradientBrush2.WrapMode = WrapMode.TileFlipXY;
-                Pen pen = new Pen(linearGradientBrush2, 3f);
-                pen.LineJoin = LineJoin.Round;
+                Color highlightColor = Color.FromArgb(System.Convert.ToInt32(0.5 * fade), Color.White);
+                Color transparentColor = Color.FromArgb(0, Color.White);
+                LinearGradientBrush highlightBrush = new LinearGradientBrush(gradientBounds, highlightColor, transparentColor, LinearGradientMode.Vertical);
+                highlightBrush.WrapMode = WrapMode.TileFlipXY;
+                Pen highlightPen = new Pen(highlightBrush, 3f);
+                highlightPen.LineJoin = LineJoin.Round;
                 // Only the band from 0 to 0.5 of the 3px pen width is painted, so the highlight
                 // covers half the stroke.
-                pen.CompoundArray = new float[2] { 0.0f, 0.5f };
-                graphics.DrawPolygon(pen, points);
-                linearGradientBrush2.Dispose();
-                pen.Dispose();
+                highlightPen.CompoundArray = new float[2] { 0.0f, 0.5f };
+                graphics.DrawPolygon(highlightPen, points);
+                highlightBrush.Dispose();
+                highlightPen.Dispose();
             }
-            Pen pen1 = new Pen(color, 1f);
-            pen1.LineJoin = LineJoin.Round;
-            graphics.DrawPolygon(pen1, points);
-            pen1.Dispose();
+            Pen outlinePen = new Pen(color, 1f);
+            outlinePen.LineJoin = LineJoin.Round;
+            graphics.DrawPolygon(outlinePen, points);
+            outlinePen.Dispose();
         }
         /// <summary>
         /// Alpha scales from 0 to 150 with ZoomFadeLow. Fade 255 gives 150 and fade 8 gives 5
@@ -244,29 +243,29 @@ namespace SpacePlanner
         public static void RenderRegionFill(
           Graphics graphics, Rectangle rec)
         {
-            int alpha = System.Convert.ToInt32((150.0 * (double)GH_Canvas.ZoomFadeLow / (double)byte.MaxValue));
+            int alpha = System.Convert.ToInt32(150.0 * GH_Canvas.ZoomFadeLow / byte.MaxValue);
             if (alpha < 5)
                 return;
-            SolidBrush system_color_control_light = new SolidBrush(Color.FromArgb(alpha, Color.White));
-            graphics.FillRectangle(system_color_control_light, rec);
-            system_color_control_light.Dispose();
+            SolidBrush fillBrush = new SolidBrush(Color.FromArgb(alpha, Color.White));
+            graphics.FillRectangle(fillBrush, rec);
+            fillBrush.Dispose();
         }
 
         public static void RenderRegionOutline(
           Graphics graphics, Rectangle rec)
         {
-            // The shadow needs num > 5, which means a fade of at least 28. At fade 255, num is 50
-            // and the shadow alpha is 10. The outline is always drawn, with alpha equal to the
-            // fade.
-            int num = System.Convert.ToInt32((50.0 * GH_Canvas.ZoomFadeLow / (double)byte.MaxValue));
-            if (num > 5)
+            // The shadow needs shadowFade > 5, which means a fade of at least 28. At fade 255,
+            // shadowFade is 50 and the shadow alpha is 10. The outline is always drawn, with alpha
+            // equal to the fade.
+            int shadowFade = System.Convert.ToInt32(50.0 * GH_Canvas.ZoomFadeLow / byte.MaxValue);
+            if (shadowFade > 5)
             {
-                int alpha = System.Convert.ToInt32((50.0 * num / (double)byte.MaxValue));
+                int alpha = System.Convert.ToInt32(50.0 * shadowFade / byte.MaxValue);
                 GH_GraphicsUtil.ShadowRectangle(graphics, rec, 10, alpha);
             }
-            Pen system_color_control_text = new Pen(Color.FromArgb(GH_Canvas.ZoomFadeLow, Color.Black));
-            graphics.DrawRectangle(system_color_control_text, rec);
-            system_color_control_text.Dispose();
+            Pen outlinePen = new Pen(Color.FromArgb(GH_Canvas.ZoomFadeLow, Color.Black));
+            graphics.DrawRectangle(outlinePen, rec);
+            outlinePen.Dispose();
         }
 
         /// <summary>
@@ -277,14 +276,14 @@ namespace SpacePlanner
         private static GraphicsPath RefreshButtonShape(Rectangle rec)
         {
             GraphicsPath path = new GraphicsPath();
-            int num = rec.Width;
-            path.AddArc(rec.Left + 3, rec.Top + 3, num - 6, num - 6, -90f, 270f);
+            int size = rec.Width;
+            path.AddArc(rec.Left + 3, rec.Top + 3, size - 6, size - 6, -90f, 270f);
             PointF point = new PointF((rec.Left + 7), (rec.Top + 3));
             path.AddLine(point, new PointF(point.X, point.Y + 2.5f));
             path.AddLine(new PointF(point.X, point.Y + 2.5f), new PointF(point.X - 3f, point.Y - 1.5f));
             path.AddLine(new PointF(point.X - 3f, point.Y - 1.5f), new PointF(point.X, point.Y - 5.5f));
             path.AddLine(new PointF(point.X, point.Y - 5.5f), new PointF(point.X, point.Y - 3.0f));
-            path.AddArc(rec.Left, rec.Top, num, num, -90f, 270f);
+            path.AddArc(rec.Left, rec.Top, size, size, -90f, 270f);
             path.AddLine(new PointF((rec.X), (rec.Y + 7)), new PointF((rec.X + 3), (rec.Y + 7)));
             path.CloseAllFigures();
             return path;
@@ -297,9 +296,9 @@ namespace SpacePlanner
         private static GraphicsPath ScrollBarShape(Rectangle rec)
         {
             GraphicsPath path = new GraphicsPath();
-            int num = rec.Width;
-            path.AddArc(rec.Left, rec.Top + 1, (num), (num), 180f, 180f);
-            path.AddArc(rec.Left, rec.Bottom - (num + 1), (num), (num), 0.0f, 180f);
+            int width = rec.Width;
+            path.AddArc(rec.Left, rec.Top + 1, width, width, 180f, 180f);
+            path.AddArc(rec.Left, rec.Bottom - (width + 1), width, width, 0.0f, 180f);
             path.CloseAllFigures();
             return path;
         }
@@ -326,30 +325,29 @@ namespace SpacePlanner
             // can tell that no thumb was drawn.
             if (canvas.Viewport.Zoom < 0.5 || !visible)
                 return Rectangle.Empty;
-            Rectangle empty = Rectangle.Empty;
             // Alpha runs from 100 down to 0 as the board height grows from the content height to
             // the content height plus 10.
-            int num1 = GH_GraphicsUtil.BlendInteger(extendedBoardBounds.Height, extendedBoardBounds.Height + 10, 100, 0, boardBounds.Height);
+            int alpha = GH_GraphicsUtil.BlendInteger(extendedBoardBounds.Height, extendedBoardBounds.Height + 10, 100, 0, boardBounds.Height);
             // The track is barWidth wide and lies along the right edge, inset by 1px.
-            empty = Rectangle.FromLTRB((boardBounds.Right - barWidth - 1), boardBounds.Top, (boardBounds.Right - 1), boardBounds.Bottom);
-            Color color = Color.FromArgb(num1, Color.Black);
+            Rectangle track = Rectangle.FromLTRB(boardBounds.Right - barWidth - 1, boardBounds.Top, boardBounds.Right - 1, boardBounds.Bottom);
+            Color color = Color.FromArgb(alpha, Color.Black);
             // The thumb length is the track length times the visible fraction. A 200px track with
             // 800px of content gives 50. Max keeps the length within the track when the content is
             // shorter.
-            int height = System.Convert.ToInt32((empty.Height * (double)empty.Height / System.Math.Max(extendedBoardBounds.Height, empty.Height)));
+            int height = System.Convert.ToInt32(track.Height * (double)track.Height / System.Math.Max(extendedBoardBounds.Height, track.Height));
             // The minimum of 2*barWidth lets both end caps of the shape fit.
-            int num3 = System.Math.Max(height, 2 * barWidth);
+            int thumbLength = System.Math.Max(height, 2 * barWidth);
             // scrollRatio from 0 to 1 moves the thumb over its free travel. Track 200, thumb 50
             // and ratio 0.5 give an offset of 75.
-            Rectangle rec2 = new Rectangle(empty.Left, (empty.Top + System.Convert.ToInt32((empty.Height - num3) * (double)scrollRatio)), barWidth, num3);
+            Rectangle thumb = new Rectangle(track.Left, track.Top + System.Convert.ToInt32((track.Height - thumbLength) * (double)scrollRatio), barWidth, thumbLength);
             SolidBrush solidBrush = new SolidBrush(color);
-            GraphicsPath scrollBarShape = Renders.ScrollBarShape(rec2);
+            GraphicsPath scrollBarShape = Renders.ScrollBarShape(thumb);
             // This draws on canvas.Graphics, not on a Graphics passed in. The returned rectangle
             // is the thumb.
             canvas.Graphics.FillPath(solidBrush, scrollBarShape);
             solidBrush.Dispose();
             scrollBarShape.Dispose();
-            return rec2;
+            return thumb;
         }
     }
 }
