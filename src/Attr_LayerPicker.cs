@@ -368,7 +368,7 @@ namespace SpacePlanner
         /// Hit test in priority order: scroll grip, refresh, All, None, then the list itself, whose
         /// result comes from the owner checking the stored row bounds.
         /// </summary>
-        UIMode ReleventUI(Point pt)
+        UIMode RelevantUI(Point pt)
         {
             if (!_uiScrollGripBounds.IsEmpty && _uiScrollGripBounds.Contains(pt))
             {
@@ -404,7 +404,7 @@ namespace SpacePlanner
         {
             if (e.Button == MouseButtons.Left)
             {
-                UIMode _mode = ReleventUI(e.CanvasLocation.ToPoint());
+                UIMode _mode = RelevantUI(e.CanvasLocation.ToPoint());
                 switch (_mode)
                 {
                     case UIMode.None:

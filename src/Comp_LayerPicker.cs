@@ -189,8 +189,7 @@ namespace SpacePlanner
                     else
                     {
                         GH_Path parent = path.CullElement();
-                        bool o = tempIndexDic.TryGetValue(parent.ToString(), out var indexPair);
-                        if (o)
+                        if (tempIndexDic.TryGetValue(parent.ToString(), out var indexPair))
                         {
                             parent = indexPair.Path.AppendElement(indexPair.Index);
                         }
@@ -226,17 +225,16 @@ namespace SpacePlanner
         {
             // document state and which layers are selected and which branches are expanded.
             writer.SetString("Doc Name", _doc.Name ?? "UnNamed");
-            // Each layer is stored as "id,checked,expanded", indexed in tree order. The second
-            // field holds the checked flag despite the local name.
+            // Each layer is stored as "id,checked,expanded", indexed in tree order.
             GH_IWriter chunk = writer.CreateChunk("Layer Chunk");
             int i = 0;
             foreach (GH_Layer layer in _layerDataTree)
             {
                 string id = layer.LayerId.ToString();
-                bool hasSubLayers = layer.IsChecked;
+                bool isChecked = layer.IsChecked;
                 bool isExpanded = layer.IsExpanded;
 
-                chunk.SetString("layerData", i, $"{id},{hasSubLayers},{isExpanded}");
+                chunk.SetString("layerData", i, $"{id},{isChecked},{isExpanded}");
                 i++;
             }
             return base.Write(writer);

@@ -38,7 +38,7 @@ namespace SpacePlanner
         /// Unset and NaN mark that no solve has run yet, so the first solve records the inputs
         /// instead of comparing them.
         /// </summary>
-        Plane _previousPlan = Plane.Unset;
+        Plane _previousPlane = Plane.Unset;
         double _previousLabelHeight = double.NaN;
         double _previousScheduleHeight = double.NaN;
 
@@ -337,11 +337,11 @@ namespace SpacePlanner
             DA.GetData(3, ref _basePlane);
             DA.GetData(4, ref _labelHeight);
 
-            if (_previousPlan == Plane.Unset ||
+            if (_previousPlane == Plane.Unset ||
                 double.IsNaN(_previousLabelHeight)
                  || double.IsNaN(_previousScheduleHeight))
             {
-                _previousPlan = _basePlane;
+                _previousPlane = _basePlane;
                 _previousLabelHeight = _labelHeight;
                 _previousScheduleHeight = _scheduleHeight;
 
@@ -367,7 +367,7 @@ namespace SpacePlanner
             if (_wallThicknessTree.IsEmpty || _wallOffsetTree.IsEmpty) return;
             // Planes are compared by their string form; a change in plane or label height flags a
             // label-only update before the solve.
-            if (_basePlane.ToString() != _previousPlan.ToString()
+            if (_basePlane.ToString() != _previousPlane.ToString()
                 || _previousLabelHeight != _labelHeight)
             {
                 _core.SolutionFlag = SolutionAccessFlag.LabelChanged;
@@ -377,7 +377,7 @@ namespace SpacePlanner
                                               _basePlane, _labelHeight);
 
             // Recorded after the solve so the next run compares against the inputs just used.
-            _previousPlan = _basePlane;
+            _previousPlane = _basePlane;
             _previousLabelHeight = _labelHeight;
             _previousScheduleHeight = _scheduleHeight;
 
@@ -510,9 +510,6 @@ namespace SpacePlanner
                         AddedCurveObjs.Add((CurveObject)e.TheObject);
 
                         Watcher = ObjectWatcher.Added;
-
-                        var crv = ((CurveObject)e.TheObject).CurveGeometry;
-
                     }
                 }
             }
@@ -529,7 +526,6 @@ namespace SpacePlanner
                         RemovedCurveObjs.Add((CurveObject)e.TheObject);
 
                         Watcher = ObjectWatcher.Removed;
-                        var crv = ((CurveObject)e.TheObject).CurveGeometry;
                     }
                 }
             }

@@ -53,7 +53,7 @@ namespace SpacePlanner
             }
         }
 
-        // Draw Highlitghted room
+        // Draw Highlighted room
         private void DrawHighlightedRoom(GH_Room room, DrawEventArgs e)
         {
             if (room.IsLabelVisible)
@@ -64,7 +64,7 @@ namespace SpacePlanner
             e.Display.DrawBox(room.RM_Label.Boundingbox, Color.DarkBlue);
 
             var crv = new List<Rhino.Geometry.Curve>();
-            // Collects the hatch's outer (false) and inner (true) boundaries so rooms with holes
+            // Collects the hatch's inner (false) and outer (true) boundaries so rooms with holes
             // are outlined completely.
             crv.AddRange(room.RM_Hatch.Value.Get3dCurves(false));
             crv.AddRange(room.RM_Hatch.Value.Get3dCurves(true));
@@ -92,10 +92,10 @@ namespace SpacePlanner
 
             // Message
             string message = string.Format("Select label(s) to change room name or color.");
-            string pickedCounMessage = string.Format("Room(s) selected: {0}", pickedCount);
+            string pickedCountMessage = string.Format("Room(s) selected: {0}", pickedCount);
             e.Display.Draw2dText(message, Color.White, new Rhino.Geometry.Point2d(5, 22), false, 12, "Arial Narrow");
 
-            e.Display.Draw2dText(pickedCounMessage, Color.White, new Rhino.Geometry.Point2d(5, 35), false, 12, "Arial Narrow");
+            e.Display.Draw2dText(pickedCountMessage, Color.White, new Rhino.Geometry.Point2d(5, 35), false, 12, "Arial Narrow");
 
         }
     }

@@ -76,20 +76,20 @@ namespace SpacePlanner
 
             Curve crv = ((CurveObject)crvObj).CurveGeometry;
 
-            CrvHealthResult crvHelathCheck = CurveAnalyzer.Curve(crv, tol);
-            if (crvHelathCheck != CrvHealthResult.Healthy)
+            CrvHealthResult crvHealthCheck = CurveAnalyzer.Curve(crv, tol);
+            if (crvHealthCheck != CrvHealthResult.Healthy)
             {
-                RhinoApp.WriteLine("@-Input Curve is not healthy, detecting {0}", crvHelathCheck.ToString());
+                RhinoApp.WriteLine("@-Input Curve is not healthy, detecting {0}", crvHealthCheck.ToString());
                 return null;
             }
             // Walls are built in the base plane, so off-plane curves are flattened onto it first.
             if (!crv.IsPlanar() || !crv.IsInPlane(basePl)) crv = Curve.ProjectToPlane(crv, basePl);
 
-            var simpledCrv = crv.Simplify(CurveSimplifyOptions.All, tol, angleTol);
+            var simplifiedCrv = crv.Simplify(CurveSimplifyOptions.All, tol, angleTol);
 
-            if (simpledCrv != null)
+            if (simplifiedCrv != null)
             {
-                crv = simpledCrv;
+                crv = simplifiedCrv;
             }
 
             List<Curve> splittedCrvs = new List<Curve>();
@@ -562,7 +562,7 @@ namespace SpacePlanner
         /// Older corner routine that shoots a ray to the offset corner and cuts by miter; it sets
         /// the cap flags the same way as TrimOrExtend.
         /// </summary>
-        private void TrimOrExtend_2(IntersectingWallData srcWallData, IntersectingWallData trgWallData, DocProperty docProperty)
+        private void TrimOrExtendByMiter(IntersectingWallData srcWallData, IntersectingWallData trgWallData, DocProperty docProperty)
         {
             Plane basePl = docProperty.BasePlane;
             double modelTol = docProperty.ModelAbsTolerance;

@@ -617,16 +617,16 @@ namespace SpacePlanner
             return false;
         }
 
-        private bool WindowPicking(List<GH_Room> roomList, List<Guid> pickedRoomIdList, MouseCallbackEventArgs e, Point firstPt, Point sencondPt)
+        private bool WindowPicking(List<GH_Room> roomList, List<Guid> pickedRoomIdList, MouseCallbackEventArgs e, Point firstPt, Point secondPt)
         {
             if (pickedRoomIdList == null) { return false; }
 
             if (roomList == null) { return false; }
 
             // create window
-            Point topLeft = new Point(Math.Min(firstPt.X, sencondPt.X), Math.Min(firstPt.Y, sencondPt.Y));
+            Point topLeft = new Point(Math.Min(firstPt.X, secondPt.X), Math.Min(firstPt.Y, secondPt.Y));
 
-            Size size = new Size(Math.Abs(sencondPt.X - firstPt.X), Math.Abs(sencondPt.Y - firstPt.Y));
+            Size size = new Size(Math.Abs(secondPt.X - firstPt.X), Math.Abs(secondPt.Y - firstPt.Y));
 
             Rectangle window = new Rectangle(topLeft, size);
 
@@ -641,7 +641,7 @@ namespace SpacePlanner
             bool windowMode = false; //false for window, true for crossing
             // Dragging left to right requires the whole label to be inside the window. Dragging
             // right to left picks any label the window touches.
-            if (firstPt.X < sencondPt.X)
+            if (firstPt.X < secondPt.X)
             {
                 windowMode = false;
             }
@@ -695,7 +695,7 @@ namespace SpacePlanner
 
         #endregion
 
-        #region Rep setup summer2022 region
+        #region rooms from walls
         /// <summary>
         /// Splits the plane by every wall outline into closed regions and turns each region into a
         /// room, unless its inner point lies inside a thick wall. Clears roomAttributes and puts
@@ -777,8 +777,8 @@ namespace SpacePlanner
                     {
                         // The returned index is the position of the input curve in wallBoundList,
                         // and that position is the same as the position in walls.
-                        int finder = regions.SegmentDetails(i, a, b, out curveDomain, out rev);
-                        bdWalls.Add(walls[finder]);
+                        int curveIndex = regions.SegmentDetails(i, a, b, out curveDomain, out rev);
+                        bdWalls.Add(walls[curveIndex]);
                     }
                 }
 
@@ -824,7 +824,6 @@ namespace SpacePlanner
             RhinoObject[] dataPtObjs = Doc.Objects.FindByLayer(userDataLayer);
             
             RTree roomTree = new RTree();
-            List<Point3d> lp = new List<Point3d>();
 
             for (int i = 0; i < rooms.Count; i++)
             {
@@ -973,7 +972,7 @@ namespace SpacePlanner
         }
 
 
-        #region Rep setup summer2022 Studio region
+        #region wall updates
         public List<GH_Wall> RemoveDocumentControledWalls(List<GH_Wall> walls)
         {
             List<GH_Wall> removedWalls = new List<GH_Wall>();
@@ -1002,7 +1001,6 @@ namespace SpacePlanner
 
             // a local collectors
             List<GH_Room> impactingRooms = new List<GH_Room>();
-            List<GH_Room> ignorableImpactingRooms = new List<GH_Room>();
             List<GH_Wall> impactingWalls = new List<GH_Wall>();
             List<Point3d> regionPts = new List<Point3d>();
 
@@ -1123,11 +1121,10 @@ namespace SpacePlanner
             List<GH_Wall> existingWalls = currentWalls;
 
             // a local collectors
-            List<GH_Wall> impactingWalls_1 = new List<GH_Wall>();
-            List<GH_Wall> impactingWalls_2 = new List<GH_Wall>();
+            List<GH_Wall> crossedWalls = new List<GH_Wall>();
+            List<GH_Wall> impactingWalls = new List<GH_Wall>();
             List<GH_Room> impactingRooms = new List<GH_Room>();
             List<GH_Wall> nonImpactingWalls = new List<GH_Wall>();
-            List<GH_Room> ignorableImpactingRooms = new List<GH_Room>();
 
             //-----
             // id for all walls
@@ -1162,10 +1159,10 @@ namespace SpacePlanner
 
                     if (intx.Count>0)
                     {
-                        if (!impactingWalls_1.Contains(existingWalls[e.Id]))
+                        if (!crossedWalls.Contains(existingWalls[e.Id]))
                         {
                             intersecting = true;
-                            impactingWalls_1.Add(existingWalls[e.Id]);
+                            crossedWalls.Add(existingWalls[e.Id]);
                         }
                     }
                     return;
@@ -1184,11 +1181,11 @@ namespace SpacePlanner
                 index++;
             }
             //look for any rooms that uses the impacted wall
-            foreach (var wall in impactingWalls_1)
+            foreach (var wall in crossedWalls)
             {
-                if (!impactingWalls_2.Contains(wall))
+                if (!impactingWalls.Contains(wall))
                 {
-                    impactingWalls_2.Add(wall);
+                    impactingWalls.Add(wall);
                 }
                 BoundingBox bb = wall.Boundingbox;
                 bb.Inflate(1.01);
@@ -1201,9 +1198,9 @@ namespace SpacePlanner
                        
                         foreach (var wl in existingRooms[e.Id].BoundWalls)
                         {
-                            if (!impactingWalls_2.Contains(wl))
+                            if (!impactingWalls.Contains(wl))
                             {
-                                impactingWalls_2.Add(wl);
+                                impactingWalls.Add(wl);
                             }
                         }
                     }
@@ -1226,9 +1223,9 @@ namespace SpacePlanner
                         
                         foreach (var wl in existingRooms[e.Id].BoundWalls)
                         {                           
-                            if (!impactingWalls_2.Contains(wl))
+                            if (!impactingWalls.Contains(wl))
                             {
-                                impactingWalls_2.Add(wl);
+                                impactingWalls.Add(wl);
                             }
                         }
                     }
@@ -1243,7 +1240,7 @@ namespace SpacePlanner
             UpdateWalls(existingWalls);
 
             // add new walls for later regeneration
-            impactingWalls_2.AddRange(wallsToAdd);
+            impactingWalls.AddRange(wallsToAdd);
 
 
             //-----
@@ -1253,7 +1250,7 @@ namespace SpacePlanner
                 existingRooms.Remove(room);
             }
             // create new rooom from impacted walls
-            List<GH_Room> roomsByAllImpactedWalls = GetRoomsFromWalls(impactingWalls_2, roomAttributes, attribute, labelHeight, docProperty);
+            List<GH_Room> roomsByAllImpactedWalls = GetRoomsFromWalls(impactingWalls, roomAttributes, attribute, labelHeight, docProperty);
 
             List<GH_Room> regeneratedRooms = new List<GH_Room>();
 

@@ -12,9 +12,9 @@ namespace SpacePlanner
     /// </summary>
     public class FindInnerPoint
     {
-        public struct InterSEvent
+        public struct IntersectEvent
         {
-            public InterSEvent(double param, bool isPt)
+            public IntersectEvent(double param, bool isPt)
             {
                 Parameter = param;
                 IsPoint = isPt;
@@ -33,30 +33,30 @@ namespace SpacePlanner
                 return Point3d.Unset;
 
             BoundingBox crvBbox = crv.GetBoundingBox(false);
-            Point3d sExpt = new Point3d(crvBbox.Center.X, crvBbox.Center.Y, basePlane.OriginZ);
+            Point3d startPt = new Point3d(crvBbox.Center.X, crvBbox.Center.Y, basePlane.OriginZ);
             double angle = 0;
-            Point3d ept = Point3d.Unset;
+            Point3d endPt = Point3d.Unset;
             Point3d finalPt = Point3d.Unset;
             for (int i = 0; i < 10; i++)
             {
                 angle += Math.PI / 36; //5도씩 증가.
                 // (sin, cos) is a unit step turned from +Y toward +X, so line parameters equal
-                // distances from sExpt.
-                ept = new Point3d(sExpt.X + Math.Sin(angle), sExpt.Y + Math.Cos(angle), sExpt.Z);
-                Line exLine = new Line(sExpt, ept);
+                // distances from startPt.
+                endPt = new Point3d(startPt.X + Math.Sin(angle), startPt.Y + Math.Cos(angle), startPt.Z);
+                Line exLine = new Line(startPt, endPt);
                 // Events come sorted along the curve; sorted along exLine instead, the first two
                 // bound a stretch inside the outline.
-                IntersectionEvent[] intsCount = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance).OrderBy(x => x.ParameterB).ToArray();
-                int intsCase = intsCount.Length;
+                IntersectionEvent[] crossings = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance).OrderBy(x => x.ParameterB).ToArray();
+                int crossingCount = crossings.Length;
 
                 // An odd count means a tangent touch or an overlap, so this angle is skipped.
-                if (intsCase % 2 == 0)
+                if (crossingCount % 2 == 0)
                 {
-                    if (intsCount[0].IsPoint && intsCount[1].IsPoint)
+                    if (crossings[0].IsPoint && crossings[1].IsPoint)
                     {
                         // Takes the midpoint of the first two crossings along exLine. Crossings at
                         // 2 and 6 give parameter 4.
-                        finalPt = exLine.PointAt(((intsCount[1].ParameterB - intsCount[0].ParameterB) / 2 + intsCount[0].ParameterB));
+                        finalPt = exLine.PointAt(((crossings[1].ParameterB - crossings[0].ParameterB) / 2 + crossings[0].ParameterB));
                         break;
                     }
                 }
@@ -77,30 +77,30 @@ namespace SpacePlanner
             }
 
             BoundingBox crvBbox = curves[0].GetBoundingBox(false);
-            Point3d sExpt = new Point3d(crvBbox.Center.X, crvBbox.Center.Y, basePlane.OriginZ);
+            Point3d startPt = new Point3d(crvBbox.Center.X, crvBbox.Center.Y, basePlane.OriginZ);
             double angle = 0;
-            Point3d ept = Point3d.Unset;
+            Point3d endPt = Point3d.Unset;
             Point3d finalPt = Point3d.Unset;
             bool ptFound = false;
             for (int i = 0; ptFound == false && i < 90; i++)
             {
                 int lineIntersectionCount = 0;
                 angle += Math.PI / 90; //2도씩 증가.
-                ept = new Point3d(sExpt.X + Math.Sin(angle), sExpt.Y + Math.Cos(angle), sExpt.Z);
-                Line exLine = new Line(sExpt, ept);
-                SortedList<double, InterSEvent> intersectedEvent = new SortedList<double, InterSEvent>();
+                endPt = new Point3d(startPt.X + Math.Sin(angle), startPt.Y + Math.Cos(angle), startPt.Z);
+                Line exLine = new Line(startPt, endPt);
+                SortedList<double, IntersectEvent> intersectedEvent = new SortedList<double, IntersectEvent>();
 
                 foreach (Curve crv in curves)
                 {
-                    CurveIntersections intsCount = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance);
-                    lineIntersectionCount += intsCount.Count;
+                    CurveIntersections crossings = Intersection.CurveLine(crv, exLine, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance);
+                    lineIntersectionCount += crossings.Count;
                     
                     // An odd count on any curve keeps the total odd, so the remaining curves are
                     // skipped and this angle fails.
-                    if (intsCount.Count % 2 != 0)
+                    if (crossings.Count % 2 != 0)
                         break;
 
-                    foreach (IntersectionEvent interEvent in intsCount)
+                    foreach (IntersectionEvent interEvent in crossings)
                     {
                         double parameter = interEvent.ParameterB;
                         // Nudges an equal parameter so SortedList keeps both crossings. The stored
@@ -109,7 +109,7 @@ namespace SpacePlanner
                         {
                             parameter += 0.00000001;
                         }
-                        intersectedEvent.Add(parameter, new InterSEvent(interEvent.ParameterB, interEvent.IsPoint));
+                        intersectedEvent.Add(parameter, new IntersectEvent(interEvent.ParameterB, interEvent.IsPoint));
                     }
                 }
 

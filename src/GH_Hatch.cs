@@ -170,11 +170,11 @@ namespace SpacePlanner
         {
             m_ghBoundCurves.Clear();
 
-            Curve[] boudnaryCurves = m_value.Get3dCurves(true);
-            Curve[] innerCuves = m_value.Get3dCurves(false);
+            Curve[] boundaryCurves = m_value.Get3dCurves(true);
+            Curve[] innerCurves = m_value.Get3dCurves(false);
 
-            m_ghBoundCurves.Add(new GH_Curve(boudnaryCurves[0]));
-            foreach (Curve crv in innerCuves)
+            m_ghBoundCurves.Add(new GH_Curve(boundaryCurves[0]));
+            foreach (Curve crv in innerCurves)
             {
                 m_ghBoundCurves.Add(new GH_Curve(crv));
             }
@@ -258,13 +258,13 @@ namespace SpacePlanner
                 //Documentation Said  a reference insance will attempt to load a fresh copyl when Duplicate() is called
                 //But clearly, there is no such thing happening when calling Duplicate()
                 ObjRef objRef = new ObjRef(this.m_referenceId);
-                GH_Hatch bHat = new GH_Hatch(objRef);
-                if (bHat.IsValid)
+                GH_Hatch duplicate = new GH_Hatch(objRef);
+                if (duplicate.IsValid)
                 {
-                    this.m_value = bHat.Value;
+                    this.m_value = duplicate.Value;
                     this.m_referenceId = objRef.ObjectId;
                     Util.WriteLine("@Instance duplicated");
-                    return bHat;
+                    return duplicate;
                 }
                 else
                 {
@@ -281,16 +281,16 @@ namespace SpacePlanner
 
             // Falls back to an empty goo when the hatch is null or disposed. The copy does not
             // carry colours, the override flag or the reference id.
-            GH_Hatch ghB = new GH_Hatch();
+            GH_Hatch dup = new GH_Hatch();
             if (this.m_value != null)
             {
                 if (!m_value.Disposed)
                 {
-                    ghB = new GH_Hatch(m_value.Duplicate() as Hatch);
+                    dup = new GH_Hatch(m_value.Duplicate() as Hatch);
                 }
                 Util.WriteLine("@Geometry duplicated");
             }
-            return ghB;
+            return dup;
         }
         public override IGH_GeometricGoo Transform(Transform xform)
         {
@@ -358,7 +358,7 @@ namespace SpacePlanner
                         args.Pipeline.DrawHatch(m_value, Color.Transparent, args.Color);
                     }
                 }
-                catch (DocumentCollectedException ex)
+                catch (DocumentCollectedException)
                 {
                     Util.WriteLine("@Document Collected Exception");
                 }
@@ -372,7 +372,7 @@ namespace SpacePlanner
                 {
                     args.Pipeline.DrawHatch(m_value, args.Material.Diffuse, m_boundColor);
                 }
-                catch (DocumentCollectedException ex)
+                catch (DocumentCollectedException)
                 {
                     Util.WriteLine("@Document Collected Exception");
                 }

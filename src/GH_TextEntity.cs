@@ -44,7 +44,7 @@ namespace SpacePlanner
         /// Text transform at the current dimension scale. The constructors, LoadGeometry, Duplicate,
         /// Read and every successful CastFrom branch set it.
         /// </summary>
-        Transform m_testXform;
+        Transform m_textXform;
         #endregion
 
         #region properties
@@ -139,7 +139,7 @@ namespace SpacePlanner
             m_value = null;
             m_referenceId = Guid.Empty;
             m_dimStyle = new DimensionStyle();
-            m_testXform = new Transform();
+            m_textXform = new Transform();
             m_bBox = BoundingBox.Empty;
         }
         // conversion
@@ -167,7 +167,7 @@ namespace SpacePlanner
             {
                 m_referenceId = Guid.Empty;
                 m_dimStyle = new DimensionStyle();
-                m_testXform = new Transform();
+                m_textXform = new Transform();
             }
         }
         // conversion
@@ -249,7 +249,7 @@ namespace SpacePlanner
                 // When the referenced object is gone, the goo keeps its reference and becomes
                 // invalid. Write then stores only the id.
                 m_dimStyle = new DimensionStyle();
-                m_testXform = new Transform();
+                m_textXform = new Transform();
                 return false;
             }
             return false;
@@ -295,7 +295,7 @@ namespace SpacePlanner
         {
             // This reads m_value without a null check. The constructors reach it even when the
             // text is null.
-            m_testXform = m_value.GetTextTransform(m_value.DimensionScale, m_value.DimensionStyle);
+            m_textXform = m_value.GetTextTransform(m_value.DimensionScale, m_value.DimensionStyle);
             UpdateBoundingBox();
         }
         public override IGH_GeometricGoo Transform(Transform xform)
@@ -329,9 +329,9 @@ namespace SpacePlanner
                 var mTextEntity = m_value.DuplicateShallow() as TextEntity;
                 mTextEntity.ClearPropertyOverrides();
                 mTextEntity.ParentDimensionStyle = m_value.DimensionStyle;
-                double m_scale = m_value.DimensionScale;
+                double scale = m_value.DimensionScale;
                 var xformToWorld = Rhino.Geometry.Transform.PlaneToPlane(Plane.WorldXY, m_value.Plane);
-                var xformScale = Rhino.Geometry.Transform.Scale(m_value.Plane.Origin, m_scale);
+                var xformScale = Rhino.Geometry.Transform.Scale(m_value.Plane.Origin, scale);
                 mTextEntity.Plane = Plane.WorldXY;
                 
                 var mBoundingBox = mTextEntity.GetBoundingBox(false);

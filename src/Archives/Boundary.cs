@@ -41,7 +41,7 @@ namespace SpacePlanner.Archives
             this.IsOutterRegion = isOutterRegion;
             // Order matters: the region is built from OffsetedCrvs, so they must exist first.
             this.OffsetedCrvs = GetOffsetedDomainCrvs(subDividers, basePlane, docProperty);
-            this.OffsetedRegion = GetOffsetedRegion_New(ParentRegions, OffsetedCrvs, basePlane, docProperty);
+            this.OffsetedRegion = GetExtendedOffsetedRegion(ParentRegions, OffsetedCrvs, basePlane, docProperty);
         }
 
         //Methods
@@ -97,7 +97,7 @@ namespace SpacePlanner.Archives
         }
 
         /// <summary>
-        /// An older variant of GetOffsetedRegion_New without the outer-region extension. It keeps
+        /// An older variant of GetExtendedOffsetedRegion without the outer-region extension. It keeps
         /// the boundary with the largest bounding-box area from the boolean regions.
         /// </summary>
         Curve GetOffsetedRegion(List<Curve> boundaryCrvs, Plane basePlane, DocProperty docProperty)
@@ -157,9 +157,9 @@ namespace SpacePlanner.Archives
             CurveBooleanRegions regionsUnion = Curve.CreateBooleanRegions(tempBoundaryCrvs, basePlane, false, docProperty.ModelAbsTolerance);
             for (int i = 0; i < regionsUnion.RegionCount; i++)
             {
-                int boundryCount = regionsUnion.BoundaryCount(i);
+                int boundaryCount = regionsUnion.BoundaryCount(i);
 
-                for (int j = 0; j < boundryCount; j++)
+                for (int j = 0; j < boundaryCount; j++)
                 {
                     Curve[] crvs = regionsUnion.RegionCurves(i);
                     if (crvs.Length == 0) continue;
@@ -181,7 +181,7 @@ namespace SpacePlanner.Archives
         /// Gives back a single edge unchanged. Otherwise it walks the edges in order and closes
         /// each corner. Only the first parent region is used, as the extension target.
         /// </summary>
-        private Curve GetOffsetedRegion_New(Curve[] parentRegions, List<Curve> boundaryCrvs, Plane basePlane, DocProperty docProperty)
+        private Curve GetExtendedOffsetedRegion(Curve[] parentRegions, List<Curve> boundaryCrvs, Plane basePlane, DocProperty docProperty)
         {
             List<Curve> tempCrvs = new List<Curve>();
             tempCrvs.Add(parentRegions[0]);//outter region
