@@ -426,7 +426,7 @@ namespace SpacePlanner
         {
             Plane basePl = docProperty.BasePlane;
             double modelTol = docProperty.ModelAbsTolerance;
-            double angleTol = docProperty.ModelAgnleToleranceRadians;
+            double angleTol = docProperty.ModelAngleToleranceRadians;
 
             Point3d currentPoint = Point3d.Unset;
             Vector3d currentVector = Vector3d.Unset;
@@ -566,7 +566,7 @@ namespace SpacePlanner
         {
             Plane basePl = docProperty.BasePlane;
             double modelTol = docProperty.ModelAbsTolerance;
-            double modelAngleTol = docProperty.ModelAgnleToleranceRadians;
+            double modelAngleTol = docProperty.ModelAngleToleranceRadians;
             double angleTol = docProperty.AcuteAngleRadians;
 
             double currWallThickness = double.NaN;
@@ -727,7 +727,7 @@ namespace SpacePlanner
         {
             Plane basePl = docProperty.BasePlane;
             double modelTol = docProperty.ModelAbsTolerance;
-            double modelAngleTol = docProperty.ModelAgnleToleranceRadians;
+            double modelAngleTol = docProperty.ModelAngleToleranceRadians;
             double angleTol = docProperty.AcuteAngleRadians;
 
 

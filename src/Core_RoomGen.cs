@@ -705,7 +705,7 @@ namespace SpacePlanner
         {
             Plane basePl = docProperty.BasePlane;
             double modelTol = docProperty.ModelAbsTolerance;
-            double angleTol = docProperty.ModelAgnleToleranceRadians;
+            double angleTol = docProperty.ModelAngleToleranceRadians;
 
             List<GH_Room> rooms = new List<GH_Room>();
 

@@ -36,8 +36,8 @@ namespace SpacePlanner
         public string DocUnit { get; private set; }
         public RhinoDoc Doc { get { return _doc; } }
         public double ModelAbsTolerance { get; private set; }
-        public double ModelAgnleToleranceRadians { get; private set; }
-        public double ModelAgnleToleranceDegrees { get; private set; }
+        public double ModelAngleToleranceRadians { get; private set; }
+        public double ModelAngleToleranceDegrees { get; private set; }
         public double AcuteAngleRadians { get; private set; }
 
         public DocProperty(RhinoDoc doc)
@@ -45,8 +45,8 @@ namespace SpacePlanner
             _doc = doc;
             _basePlane = Plane.WorldXY;
             ModelAbsTolerance = _doc.ModelAbsoluteTolerance;
-            ModelAgnleToleranceRadians = _doc.ModelAngleToleranceRadians;
-            ModelAgnleToleranceDegrees = _doc.ModelAngleToleranceDegrees;
+            ModelAngleToleranceRadians = _doc.ModelAngleToleranceRadians;
+            ModelAngleToleranceDegrees = _doc.ModelAngleToleranceDegrees;
             DefaultDimStyle = GetDefaultDimStyle();
             // Fixed 3 degrees, about 0.05236 radians, independent of the document's angle
             // tolerance.
@@ -63,8 +63,8 @@ namespace SpacePlanner
             _doc = doc;
             _basePlane = basePlane;
             ModelAbsTolerance = _doc.ModelAbsoluteTolerance;
-            ModelAgnleToleranceRadians = _doc.ModelAngleToleranceRadians;
-            ModelAgnleToleranceDegrees = _doc.ModelAngleToleranceDegrees;
+            ModelAngleToleranceRadians = _doc.ModelAngleToleranceRadians;
+            ModelAngleToleranceDegrees = _doc.ModelAngleToleranceDegrees;
             AcuteAngleRadians = 3.0 * Math.PI / 180;
             DefaultDimStyle = GetDefaultDimStyle();
             DocUnit = GetDocUnit(_doc);

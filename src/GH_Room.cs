@@ -282,7 +282,7 @@ namespace SpacePlanner
             //Closed Data, initalized by aregument
             RoomAttributeChanged = false;
             LabelOriginChanged = false; ;
-            _roomOrigin = PolylinePole.FindLablePointFromRegionCurves(docProperty.Doc, region);
+            _roomOrigin = PolylinePole.FindLabelPointFromRegionCurves(docProperty.Doc, region);
             // Registers the room with its attribute so that SetRoomAttribute can later remove it.
             roomAttribute.SubscriberIdList.Add(this._roomId);
             _roomAttribute = roomAttribute;

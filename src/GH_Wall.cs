@@ -147,7 +147,7 @@ namespace SpacePlanner
 
             this._basePlane = docProperty.BasePlane;
             this._modelTolerance = docProperty.ModelAbsTolerance;
-            this._angleTolerance = docProperty.ModelAgnleToleranceRadians;
+            this._angleTolerance = docProperty.ModelAngleToleranceRadians;
             this._isValid = true;
 
             // Bounding box comes from the location curve only, not the offset sides, so it can be

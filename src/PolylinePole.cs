@@ -74,7 +74,7 @@ namespace SpacePlanner
         /// regionCurves holds the outer loop first, then the holes. The search runs in the outer
         /// loop's plane and the point is returned in world coordinates.
         /// </summary>
-        public static Point3d FindLablePointFromRegionCurves(RhinoDoc doc, Curve[] regionCurves)
+        public static Point3d FindLabelPointFromRegionCurves(RhinoDoc doc, Curve[] regionCurves)
         {
             double tolerance = doc.ModelAbsoluteTolerance;
             if (!regionCurves[0].TryGetPlane(out Plane plane, tolerance))

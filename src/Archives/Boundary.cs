@@ -53,7 +53,7 @@ namespace SpacePlanner.Archives
             {
                 Curve trimCrv = subDiv.ParentDivider.LocationCurve.Trim(subDiv.SubDomain.T0, subDiv.SubDomain.T1);
 
-                Curve simpleTrimCrv = trimCrv.SimplifyEnd(CurveEnd.Both, CurveSimplifyOptions.All, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians);
+                Curve simpleTrimCrv = trimCrv.SimplifyEnd(CurveEnd.Both, CurveSimplifyOptions.All, docProperty.ModelAbsTolerance, docProperty.ModelAngleToleranceRadians);
                 if (simpleTrimCrv == null && trimCrv != null)
                     simpleTrimCrv = trimCrv;
 
@@ -72,7 +72,7 @@ namespace SpacePlanner.Archives
                     {
                         if (subDiv.Reversed)
                         {
-                            Curve simplifiedOffCrv = offsetedCrvs[0].SimplifyEnd(CurveEnd.Both, CurveSimplifyOptions.All, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians);
+                            Curve simplifiedOffCrv = offsetedCrvs[0].SimplifyEnd(CurveEnd.Both, CurveSimplifyOptions.All, docProperty.ModelAbsTolerance, docProperty.ModelAngleToleranceRadians);
                             if (simplifiedOffCrv == null && offsetedCrvs[0] != null)
                                 simplifiedOffCrv = offsetedCrvs[0];
 
@@ -132,7 +132,7 @@ namespace SpacePlanner.Archives
                     if (Intersection.CurveCurve(fromCrv, toCrv, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance).Count == 0)
                     {
                         Curve[] filletCrvs = Curve.CreateFilletCurves(fromCrv, fromCrv.PointAtEnd, toCrv, toCrv.PointAtStart, 0,
-                            false, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians);
+                            false, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAngleToleranceRadians);
 
                         if (filletCrvs.Length == 2)
                         {
@@ -216,7 +216,7 @@ namespace SpacePlanner.Archives
                     if (Intersection.CurveCurve(fromCrv, toCrv, docProperty.ModelAbsTolerance, docProperty.ModelAbsTolerance).Count == 0)
                     {
                         Curve[] filletCrvs = Curve.CreateFilletCurves(fromCrv, fromCrv.PointAtEnd, toCrv, toCrv.PointAtStart, 0,
-                            false, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians);
+                            false, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAngleToleranceRadians);
 
                         if (filletCrvs.Length == 2)
                         {
@@ -285,7 +285,7 @@ namespace SpacePlanner.Archives
                     }
 
                     fromCrv = Curve.CreateFilletCurves(fromCrv, fromCrv.PointAt(from), toCrv, toCrv.PointAt(to), 0,
-                        true, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAgnleToleranceRadians)?.FirstOrDefault() ?? fromCrv;
+                        true, true, true, docProperty.ModelAbsTolerance, docProperty.ModelAngleToleranceRadians)?.FirstOrDefault() ?? fromCrv;
                 }
             }
 

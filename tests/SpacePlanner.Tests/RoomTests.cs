@@ -75,7 +75,7 @@ namespace SpacePlanner.Tests
                 var l = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 2, 0), new Point3d(2, 2, 0), new Point3d(2, 10, 0), new Point3d(0, 10, 0), new Point3d(0, 0, 0) });
                 var inner = FindInnerPoint.FromRegionCurves(new Curve[] { l }, Plane.WorldXY, props);
                 Assert.Equal(PointContainment.Inside, l.Contains(inner, Plane.WorldXY, 0.001));
-                Assert.Equal(PointContainment.Inside, l.Contains(PolylinePole.FindLablePointFromRegionCurves(host.Doc, new Curve[] { l }), Plane.WorldXY, 0.001));
+                Assert.Equal(PointContainment.Inside, l.Contains(PolylinePole.FindLabelPointFromRegionCurves(host.Doc, new Curve[] { l }), Plane.WorldXY, 0.001));
                 Assert.Equal(Point3d.Unset, FindInnerPoint.FromRegionCurves(new Curve[] { new LineCurve(new Point3d(0, 0, 0), new Point3d(1, 1, 0)) }, Plane.WorldXY, props));
                 // A C whose notch holds the box centre, started on the top arm: the first two
                 // crossings along the curve are the top and bottom edges, across the notch.
