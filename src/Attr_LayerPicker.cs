@@ -78,8 +78,7 @@ namespace SpacePlanner
             _owner = owner;
 
             // Default size
-            var bboxSize = new SizeF(120, 250);
-            Bounds = new Rectangle(0, 0, (int)bboxSize.Width, (int)bboxSize.Height);
+            Bounds = new Rectangle(0, 0, 120, 250);
 
             _scrollDrag = new PointF(float.NaN, float.NaN);
 
@@ -96,8 +95,8 @@ namespace SpacePlanner
             set
             {
                 _scrollRatio = value;
-                _scrollRatio = (float)Math.Min(_scrollRatio, 1);
-                _scrollRatio = (float)Math.Max(_scrollRatio, 0);
+                _scrollRatio = Math.Min(_scrollRatio, 1);
+                _scrollRatio = Math.Max(_scrollRatio, 0);
             }
         }
 
@@ -272,13 +271,6 @@ namespace SpacePlanner
                         _uiContentBounds.Width -= (SCROLLBARWIDTH + 1);
                     }
 
-                    var contentClipBounds = Rectangle.FromLTRB(
-                        _uiContentBounds.Left,
-                        _uiContentBounds.Top,
-                        _uiContentBounds.Right,
-                        _uiContentBounds.Bottom
-                    );
-
                     // Render UI Board Back Ground
                     Renders.RenderRegionFill(graphics, _uiBoardBounds);
                     Renders.RenderRegionOutline(graphics, _uiBoardBounds);
@@ -311,7 +303,7 @@ namespace SpacePlanner
                         
                         // Clip to the content area so rows shifted above or below the board by
                         // scrolling are not painted over the title or buttons.
-                        graphics.SetClip(contentClipBounds);
+                        graphics.SetClip(_uiContentBounds);
                         DrawLayers(
                             canvas,
                             graphics,

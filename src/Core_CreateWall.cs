@@ -33,12 +33,12 @@ namespace SpacePlanner
                 
                 if (list.Count - 1 < itemIndex) 
                 {
-                    value = ((GH_Number)sourceTree.get_DataItem(path, list.Count - 1)).Value;
+                    value = sourceTree.get_DataItem(path, list.Count - 1).Value;
                 }
                 else
                 {
                     
-                    value = ((GH_Number)sourceTree.get_DataItem(path, itemIndex)).Value;
+                    value = sourceTree.get_DataItem(path, itemIndex).Value;
                 }
             }
             else
@@ -48,12 +48,12 @@ namespace SpacePlanner
                 if (list.Count - 1 < itemIndex)
                 {
                     
-                    value = ((GH_Number)sourceTree.get_DataItem(path, list.Count - 1)).Value;
+                    value = sourceTree.get_DataItem(path, list.Count - 1).Value;
                 }
                 else
                 {
                     
-                    value = ((GH_Number)sourceTree.get_DataItem(path, itemIndex)).Value;
+                    value = sourceTree.get_DataItem(path, itemIndex).Value;
                 }
             }
 
