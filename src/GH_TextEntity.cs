@@ -678,18 +678,16 @@ namespace SpacePlanner
             System.Drawing.Color maskColor = reader.GetDrawingColor("mask color");
             double maskOffset = reader.GetDouble("mask offset");
 
-            // Enum values are stored as int and narrowed to byte here. This matches how Write cast
-            // them.
-            Rhino.DocObjects.Font txtFont = new Rhino.DocObjects.Font(fontName, (global::Rhino.DocObjects.Font.FontWeight)(byte)weight_int, (global::Rhino.DocObjects.Font.FontStyle)(byte)style_int, underline, strikethrough);
+            Rhino.DocObjects.Font txtFont = new Rhino.DocObjects.Font(fontName, (Rhino.DocObjects.Font.FontWeight)weight_int, (Rhino.DocObjects.Font.FontStyle)style_int, underline, strikethrough);
             DimensionStyle txtDimStyle = new DimensionStyle();
             txtDimStyle.Font = txtFont;
             txtDimStyle.TextHeight = txtHeight;
             txtDimStyle.DimensionScale = scale;
-            txtDimStyle.TextHorizontalAlignment = (TextHorizontalAlignment)(byte)txtHAlign_int;
-            txtDimStyle.TextVerticalAlignment = (TextVerticalAlignment)(byte)textVAlign_int;
+            txtDimStyle.TextHorizontalAlignment = (TextHorizontalAlignment)txtHAlign_int;
+            txtDimStyle.TextVerticalAlignment = (TextVerticalAlignment)textVAlign_int;
             txtDimStyle.DrawForward = txtDrawFwd;
-            txtDimStyle.TextOrientation = (TextOrientation)(byte)txtOrient_int;
-            txtDimStyle.MaskColorSource = (DimensionStyle.MaskType)(byte)maskType_int;
+            txtDimStyle.TextOrientation = (TextOrientation)txtOrient_int;
+            txtDimStyle.MaskColorSource = (DimensionStyle.MaskType)maskType_int;
             txtDimStyle.MaskColor = maskColor;
             txtDimStyle.MaskOffset = maskOffset;
 
