@@ -7,14 +7,14 @@ namespace SpacePlanner
         public RoomGen_RoomNameView()
         {
             this.InitializeComponent();
-            Loaded += OnRoomGen_LabelColorView_Loaded;
+            Loaded += OnRoomGen_RoomNameView_Loaded;
         }
         #region Mouse Position
         /// <summary>
         /// Centres the window on the cursor. This needs explicit Width and Height values; halving
         /// an unset size gives no usable position.
         /// </summary>
-        private void OnRoomGen_LabelColorView_Loaded(object sender, RoutedEventArgs e)
+        private void OnRoomGen_RoomNameView_Loaded(object sender, RoutedEventArgs e)
         {
             System.Drawing.Point cursorPos = System.Windows.Forms.Control.MousePosition;
             this.Left = cursorPos.X;
